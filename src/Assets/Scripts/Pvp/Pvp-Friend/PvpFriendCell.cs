@@ -1,0 +1,55 @@
+using UnityEngine;
+
+public class PvpFriendCell : MonoBehaviour
+{
+    UISprite spriteHead;
+    UILabel labelClass, labelName, labelState;
+    UISprite spriteTitle;
+    GameObject btnDetail, btnAdd, btnAgree, btnRefuse;
+    BookMsg.PlayerInfo data;
+    void Awake()
+    {
+        spriteHead = transform.Find("Head").GetComponent<UISprite>();
+        labelClass = transform.Find("Title").GetComponent<UILabel>();
+        labelName = transform.Find("Name").GetComponent<UILabel>();
+        labelState = transform.Find("State").GetComponent<UILabel>();
+        spriteTitle = transform.Find("Title").GetComponent<UISprite>();
+        btnDetail = transform.Find("DetailButton").gameObject;
+        btnAdd = transform.Find("AddButton").gameObject;
+        btnAgree = transform.Find("AgreeButton").gameObject;
+        btnRefuse = transform.Find("RefuseButton").gameObject;
+        UIEventListener.Get(btnDetail).onClick = delegate (GameObject go)
+        {
+        };
+        UIEventListener.Get(btnAdd).onClick = delegate (GameObject go)
+        {
+            PvpFriendPanel.instance.reqAddFriend(data.userID);
+        };
+        UIEventListener.Get(btnAgree).onClick = delegate (GameObject go)
+        {
+            PvpFriendPanel.instance.reqReplyFriendApply(data.userID, 1);
+        };
+        UIEventListener.Get(btnRefuse).onClick = delegate (GameObject go)
+        {
+            PvpFriendPanel.instance.reqReplyFriendApply(data.userID, 0);
+        };
+    }
+
+    public void setFriendData(BookMsg.PlayerInfo info, int type)
+    {
+        data = info;
+        Global.setHead(spriteHead, info.clothID, info.sex);
+        Global.setClass(labelClass, (int)info.gradeNo, (int)info.classNo);
+        labelName.text = info.name;
+        Global.setHead(spriteTitle, info.pvpScore, info.sex);
+        btnDetail.gameObject.SetActive(type == 1);
+        btnAdd.gameObject.SetActive(type == 2);
+        btnAgree.gameObject.SetActive(type == 3);
+        btnRefuse.gameObject.SetActive(type == 3);
+    }
+
+    void OnClick()
+    {
+        PvpFriendPanel.instance.showPanel(false);
+    }
+}
