@@ -3,7 +3,6 @@ using System.Text.RegularExpressions;
 using System.Net;
 using System.IO;
 using UnityEngine.UI;
-using Byter;
 using System.Collections.Generic;
 using System;
 

@@ -641,7 +641,6 @@ namespace BookMsg
 				listMatch.Add(info);
 			}
 
-			packTail(ba);
 		}
 	}
 
@@ -672,7 +671,6 @@ namespace BookMsg
 			ba.read(ref blueScore);
 			ba.read(ref redScore);
 
-			packTail(ba);
 		}
 	}
 

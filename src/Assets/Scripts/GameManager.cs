@@ -1,0 +1,315 @@
+using UnityEngine;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Text;
+
+/// <summary>
+/// 游戏入口（HotUpdate 加到场景根 GameManager 上）：建界面与各管理器，读配置，
+/// 取版本信息、初始化资源，向服务器查询本机所属学校，显示登录界面
+/// </summary>
+public class GameManager : MonoBehaviour
+{
+    public static GameManager instance;
+
+    // 配置（Resources/settings，每行 key=value）
+    [HideInInspector]
+    public string server = string.Empty;            // 外网游戏服务器 host:port（Global.release）
+    [HideInInspector]
+    public string serverIntranet = string.Empty;    // 内网游戏服务器 host:port
+    [HideInInspector]
+    public string webUrl = string.Empty;            // 资源服务器，如 http://host:port/
+    [HideInInspector]
+    public string ftpUrl = string.Empty;            // 头像图片 FTP 目录
+    [HideInInspector]
+    public string mailServer = string.Empty;        // 日志邮件 SMTP host:port
+    [HideInInspector]
+    public string mailTo = string.Empty;            // 日志邮件收件人
+
+    /// <summary>
+    /// 版本信息（version.txt，每行 name=version），取不到时为空
+    /// </summary>
+    public Dictionary<string, string> versionInfo = new Dictionary<string, string>();
+
+    void Awake()
+    {
+        instance = this;
+        readSettings();
+
+        GameObject uiRoot = new GameObject("UI Root");
+        addChild(uiRoot, "Camera").AddComponent<Camera>();
+        GameObject anchor = addChild(uiRoot, "Anchor");
+        addChild(anchor, "Effect");
+        addPanel<DebugManager>(anchor);
+
+        addManager<NetManager>();
+        addManager<DataManager>();
+        addManager<AssetManager>();
+        addManager<BookManager>();
+        addManager<LogManager>();
+        addManager<FaceManager>();
+        addManager<AntiAddiction>();
+
+        GameObject uiBg = new GameObject("UI Bg");
+        addChild(uiBg, "Camera").AddComponent<Camera>();
+        GameObject bgAnchor = addChild(uiBg, "Anchor");
+        addChild(bgAnchor, "Effect");
+        GameObject bg = addChild(bgAnchor, "BgManager");
+        bg.AddComponent<UITexture>();
+        bg.AddComponent<BgManager>();
+
+        GameObject download = new GameObject("Download");
+        addChild(download, "Camera").AddComponent<Camera>();
+
+        addPanel<LoginPanel>(anchor);
+        Component[] panels =
+        {
+            addPanel<MainPanel>(anchor),
+            addPanel<AccountPanel>(anchor),
+            addPanel<BooksPanel>(anchor),
+            addPanel<ChapterPanel>(anchor),
+            addPanel<AnswerPanel>(anchor),
+            addPanel<ResultPanel>(anchor),
+            addPanel<ExamPanel>(anchor),
+            addPanel<CheckinPanel>(anchor),
+            addPanel<BagPanel>(anchor),
+            addPanel<MallPanel>(anchor),
+            addPanel<RankPanel>(anchor),
+            addPanel<UsrInfoPanel>(anchor),
+            addPanel<PvpMainPanel>(anchor),
+            addPanel<PvpFacePanel>(anchor),
+            addPanel<PvpRoomPanel>(anchor),
+            addPanel<Pvp11Panel>(anchor),
+            addPanel<PvpResultPanel>(anchor),
+            addPanel<PvpFriendPanel>(anchor),
+            addPanel<PvpLeisureModePanel>(anchor),
+            addPanel<SchoolActivityPanel>(anchor),
+            addPanel<SchoolActivityCreatePanel>(anchor),
+            addPanel<AnnouncePanel>(anchor),
+            addPanel<BlackPanel>(anchor),
+            addPanel<Keyboard>(anchor),
+            addPanel<ConfirmPanel>(anchor),
+            addPanel<DownloadPanel>(anchor),
+        };
+        Backdoor backdoor = addPanel<Backdoor>(anchor);
+
+        // 界面初始状态：除登录界面外都隐藏，弹出的小窗口隐藏
+        foreach (Component panel in panels)
+        {
+            panel.transform.Find("Window").gameObject.SetActive(false);
+        }
+        LoginPanel.instance.duplicateWindow.SetActive(false);
+        LoginPanel.instance.btnFinger.SetActive(false);
+        LoginPanel.instance.btnQrcode.SetActive(false);
+        LoginPanel.instance.btnFace.SetActive(false);
+        MainPanel.instance.windowSetting.SetActive(false);
+        MainPanel.instance.windowSound.SetActive(false);
+        MainPanel.instance.windowModifyPwd.SetActive(false);
+        MainPanel.instance.UIRoot = uiRoot;
+        BooksPanel.instance.windowSearch.SetActive(false);
+        AnnouncePanel.instance.goLoginAnnounce.SetActive(false);
+        PvpMainPanel.instance.transform.Find("Window/WindowPlayerInfo").gameObject.SetActive(false);
+        Pvp11Panel.instance.transform.Find("Loading").gameObject.SetActive(false);
+        SchoolActivityCreatePanel.instance.transform.Find("ParticipantNumWindow").gameObject.SetActive(false);
+        SchoolActivityCreatePanel.instance.transform.Find("DeviceNumWindow").gameObject.SetActive(false);
+        backdoor.transform.Find("Console").gameObject.SetActive(false);
+    }
+
+    void Start()
+    {
+        MessageManager.register(22400, recSchoolByMac);
+
+        if (PlayerPrefs.HasKey("mac"))
+        {
+            Global.mac = PlayerPrefs.GetString("mac");
+        }
+        else
+        {
+            using (AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+            {
+                using (AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity"))
+                {
+                    Global.mac = jo.Call<string>("GetMac");
+                }
+            }
+        }
+        if (PlayerPrefs.HasKey("schoolID"))
+        {
+            Global.schoolID = PlayerPrefs.GetInt("schoolID");
+        }
+        if (PlayerPrefs.HasKey("specialflag"))
+        {
+            Global.specialflag = PlayerPrefs.GetInt("specialflag");
+        }
+        Global.release = !PlayerPrefs.HasKey("debug");
+
+        checkVersion();
+        startInitAsset();
+
+        LoginPanel.instance.showPanel(true);
+        LoginPanel.instance.refresh();
+
+        connectServer(() =>
+        {
+            var request = new BookMsg.ReqSchoolByMac();
+            request.mac = Global.mac;
+            NetManager.instance.sendMessage(request);
+        });
+    }
+
+    void recSchoolByMac(int id, byte[] data)
+    {
+        var response = new BookMsg.RecSchoolByMac(data);
+        disconnectServer();
+
+        Global.schoolID = (int)response.schoolID;
+        PlayerPrefs.SetInt("schoolID", Global.schoolID);
+        Global.specialflag = response.specialFlag;
+        PlayerPrefs.SetInt("specialflag", Global.specialflag);
+        PlayerPrefs.SetInt("cameraflag", response.cameraFlag);
+        DebugManager.instance.addLog("school " + Global.schoolID + " by mac " + Global.mac);
+
+        LoginPanel.instance.refresh();
+    }
+
+    /// <summary>
+    /// 取版本信息
+    /// </summary>
+    public void checkVersion()
+    {
+        StartCoroutine(loadVersion());
+    }
+
+    IEnumerator loadVersion()
+    {
+        versionInfo.Clear();
+        DownloadPanel.instance.show("正在获取版本信息", 0);
+        using (WWW www = new WWW(webUrl + "version.txt"))
+        {
+            yield return www;
+            if (string.IsNullOrEmpty(www.error))
+            {
+                versionInfo = parse(Encoding.UTF8.GetString(www.bytes));
+            }
+            else
+            {
+                DebugManager.instance.addLog("checkVersion error: " + www.error);
+            }
+        }
+        DownloadPanel.instance.hide();
+    }
+
+    /// <summary>
+    /// 初始化资源：声音、角色、特效管理器（缺哪个补哪个）
+    /// </summary>
+    public void startInitAsset()
+    {
+        if (SoundManager.instance == null)
+        {
+            addManager<SoundManager>();
+        }
+        if (CharacterManager.instance == null)
+        {
+            GameObject go = addChild(gameObject, "CharacterManager");
+            go.AddComponent<Camera>();
+            go.AddComponent<CharacterManager>();
+        }
+        if (EffectManager.instance == null)
+        {
+            GameObject go = addChild(gameObject, "EffectManager");
+            go.AddComponent<Camera>();
+            go.AddComponent<EffectManager>();
+        }
+    }
+
+    /// <summary>
+    /// 连接游戏服务器（Global.release 外网，否则内网），连上后回调
+    /// </summary>
+    public void connectServer(VoidDelegate onConnected)
+    {
+        string address = Global.release ? server : serverIntranet;
+        int colon = address.LastIndexOf(':');
+        NetManager.instance.connect(address.Substring(0, colon), int.Parse(address.Substring(colon + 1)), onConnected);
+    }
+
+    public void disconnectServer()
+    {
+        NetManager.instance.disconnect();
+    }
+
+    /// <summary>
+    /// 连接中断（NetManager 调用）
+    /// </summary>
+    public void onDisconnect(string reason)
+    {
+        DebugManager.instance.addLog("connection lost: " + reason);
+    }
+
+    /// <summary>
+    /// 扫二维码，扫到后回调
+    /// </summary>
+    public void scanQrcode(QRCodeDecodeController.QRScanFinished onFinished)
+    {
+        GameObject go = Instantiate(Resources.Load("QrCode")) as GameObject;
+        QRCodeDecodeController qr = go.GetComponentInChildren<QRCodeDecodeController>();
+        qr.onQRScanFinished += onFinished;
+        qr.StartWork();
+    }
+
+    void readSettings()
+    {
+        TextAsset asset = Resources.Load("settings") as TextAsset;
+        Dictionary<string, string> settings = parse(asset.text);
+        server = getSetting(settings, "server");
+        serverIntranet = getSetting(settings, "serverIntranet");
+        webUrl = getSetting(settings, "web");
+        ftpUrl = getSetting(settings, "ftp");
+        mailServer = getSetting(settings, "mail");
+        mailTo = getSetting(settings, "mailTo");
+    }
+
+    // 环境变量 BOOK_<key> 优先于配置文件
+    string getSetting(Dictionary<string, string> settings, string key)
+    {
+        string value = Environment.GetEnvironmentVariable("BOOK_" + key);
+        if (value == null && !settings.TryGetValue(key, out value))
+        {
+            value = string.Empty;
+        }
+        return value;
+    }
+
+    // 每行 key=value，# 开头为注释
+    Dictionary<string, string> parse(string text)
+    {
+        Dictionary<string, string> values = new Dictionary<string, string>();
+        foreach (string line in text.Split('\n'))
+        {
+            string s = line.Trim();
+            int eq = s.IndexOf('=');
+            if (s.StartsWith("#") || eq <= 0)
+            {
+                continue;
+            }
+            values[s.Substring(0, eq).Trim()] = s.Substring(eq + 1).Trim();
+        }
+        return values;
+    }
+
+    GameObject addChild(GameObject parent, string name)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = parent.transform;
+        return go;
+    }
+
+    T addManager<T>() where T : Component
+    {
+        return addChild(gameObject, typeof(T).Name).AddComponent<T>();
+    }
+
+    T addPanel<T>(GameObject anchor) where T : Component
+    {
+        return addChild(anchor, typeof(T).Name).AddComponent<T>();
+    }
+}
