@@ -3,7 +3,7 @@
 // Commands (one a line; empty lines and lines starting with '#' are skipped by Run):
 //   click PATH          NGUI click on the object at PATH
 //   type PATH TEXT      set the UIInput at PATH to TEXT
-//   select PATH VALUE   choose VALUE in the UIPopupList / set the UIToggle at PATH
+//   select PATH VALUE   choose VALUE in the UIPopupList / set the UISlider (0..1) / UIToggle at PATH
 //   wait SECONDS        run frames for that much game time
 //   show [PATH]         the active objects under PATH (or all roots), two spaces of indent per depth:
 //                       "name" or "name: <NGUI description>"

@@ -44,8 +44,14 @@ internal static class NGUIConsole
             popup.value = value;
             return null;
         }
+        UISlider slider = Peek<UISlider>(go);
+        if (slider != null)
+        {
+            slider.value = float.Parse(value, CultureInfo.InvariantCulture);
+            return null;
+        }
         UIToggle toggle = Peek<UIToggle>(go);
-        if (toggle == null) return "no UIPopupList or UIToggle";
+        if (toggle == null) return "no UIPopupList, UISlider or UIToggle";
         string v = value.ToLowerInvariant();
         toggle.value = v == "true" || v == "on" || v == "1";
         return null;
