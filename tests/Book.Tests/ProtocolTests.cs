@@ -34,15 +34,25 @@ namespace Book.Tests
             Assert.Equal(MsgHead.VERSION, BinaryPrimitives.ReadUInt32BigEndian(frame.AsSpan(4)));
             Assert.Equal(2000u, BinaryPrimitives.ReadUInt32BigEndian(frame.AsSpan(16)));
 
-            ReqLogin back = new ReqLogin(frame);
-            Assert.Equal(2000u, back.protocol_id);
-            Assert.Equal(1, back.action);
-            Assert.Equal("20230101", back.code);
-            Assert.Equal("0123456789abcdef0123456789abcdef", back.pwd);
-            Assert.Equal(3u, back.schoolID);
-            Assert.Equal("android", back.platform);
-            Assert.Equal("00:11:22:33:44:55", back.machineCode);
-            Assert.Equal("1.0.2", back.version);
+            ByteArray body = new ByteArray(frame, 20);
+            byte action = 0;
+            string code = null, pwd = null, platform = null, machineCode = null, version = null;
+            uint schoolID = 0;
+            body.read(ref action);
+            body.read(ref code);
+            body.read(ref pwd);
+            body.read(ref schoolID);
+            body.read(ref platform);
+            body.read(ref machineCode);
+            body.read(ref version);
+            Assert.Equal(1, action);
+            Assert.Equal("20230101", code);
+            Assert.Equal("0123456789abcdef0123456789abcdef", pwd);
+            Assert.Equal(3u, schoolID);
+            Assert.Equal("android", platform);
+            Assert.Equal("00:11:22:33:44:55", machineCode);
+            Assert.Equal("1.0.2", version);
+            Assert.True(body.end);
         }
 
         [Fact]

@@ -34,17 +34,6 @@ namespace BookMsg
             ByteArray ba = new ByteArray(buf);
             getData(ba);
         }
-        public override void getData(ByteArray ba)
-        {
-            getHeader(ba);
-            ba.read(ref action);
-            ba.read(ref code);
-            ba.read(ref pwd);
-            ba.read(ref schoolID);
-            ba.read(ref platform);
-            ba.read(ref machineCode);
-            ba.read(ref version);
-        }
         public override void packData(ByteArray ba)
         {
             packHeader(ba);
