@@ -107,6 +107,10 @@ public class GameManager : MonoBehaviour
         MainPanel.instance.windowModifyPwd.SetActive(false);
         MainPanel.instance.UIRoot = uiRoot;
         BooksPanel.instance.windowSearch.SetActive(false);
+        AccountPanel.instance.windowHint.SetActive(false);
+        BagPanel.instance.toggleItem.startsActive = true;
+        MallPanel.instance.toggleItem.startsActive = true;
+        RankPanel.instance.toggleBook.startsActive = true;
         AnnouncePanel.instance.goLoginAnnounce.SetActive(false);
         PvpMainPanel.instance.transform.Find("Window/WindowPlayerInfo").gameObject.SetActive(false);
         Pvp11Panel.instance.transform.Find("Loading").gameObject.SetActive(false);

@@ -187,6 +187,7 @@ public static class ConsolePlayer
         Input.pressed = true;
         try
         {
+            Scene.StartPending();
             result = Command(command, rest);
         }
         catch (Exception e)

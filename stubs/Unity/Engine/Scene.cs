@@ -87,10 +87,10 @@ internal static class Scene
 
     internal static bool Running(MonoBehaviour mb) { return !mb.destroyed && mb.enabled && mb.go.activeInHierarchy; }
 
-    internal static void Frame()
+    // Start of the behaviours enabled since; a frame begins with it, and input is handled after it
+    internal static void StartPending()
     {
-        MonoBehaviour[] all = live.ToArray();
-        foreach (MonoBehaviour mb in all)
+        foreach (MonoBehaviour mb in live.ToArray())
         {
             if (!mb.started && Running(mb))
             {
@@ -98,6 +98,12 @@ internal static class Scene
                 Call(mb, "Start");
             }
         }
+    }
+
+    internal static void Frame()
+    {
+        MonoBehaviour[] all = live.ToArray();
+        StartPending();
         foreach (MonoBehaviour mb in all)
         {
             if (mb.started && Running(mb))

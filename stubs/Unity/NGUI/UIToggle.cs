@@ -5,13 +5,21 @@ using UnityEngine;
 public class UIToggle : MonoBehaviour
 {
     public int group;
+    public bool startsActive;
     public List<EventDelegate> onChange = new List<EventDelegate>();
     bool mValue;
+    bool mStarted;
 
     public bool value { get { return mValue; } set { Set(value, true); } }
 
+    // Before Start only the starting state is kept; Start applies it with notification.
     public void Set(bool state, bool notify)
     {
+        if (!mStarted)
+        {
+            mValue = startsActive = state;
+            return;
+        }
         if (mValue == state) return;
         mValue = state;
         if (state)
@@ -31,6 +39,13 @@ public class UIToggle : MonoBehaviour
             if (t != null && t != this && t.group == group) list.Add(t);
         }
         return list;
+    }
+
+    void Start()
+    {
+        mStarted = true;
+        mValue = !startsActive;
+        Set(startsActive, true);
     }
 
     void OnClick()
