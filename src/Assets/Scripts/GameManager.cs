@@ -117,6 +117,32 @@ public class GameManager : MonoBehaviour
         SchoolActivityCreatePanel.instance.transform.Find("ParticipantNumWindow").gameObject.SetActive(false);
         SchoolActivityCreatePanel.instance.transform.Find("DeviceNumWindow").gameObject.SetActive(false);
         backdoor.transform.Find("Console").gameObject.SetActive(false);
+
+        // 场景里的格数（替身给数组造十个）：答题道具两个，连线左右各四格，关卡单元两个、各五关，星星在“已解锁”下
+        keep(ref AnswerPanel.instance.items, 2);
+        keep(ref AnswerPanel.instance.linematch.leftCell, 4);
+        keep(ref AnswerPanel.instance.linematch.rightCell, 4);
+        ChapterCell[] chapterCells = ChapterPanel.instance.gridChapter.GetComponentsInChildren<ChapterCell>(true);
+        keep(ref chapterCells, 2);
+        foreach (ChapterCell c in chapterCells)
+        {
+            keep(ref c.cell, 5);
+            keep(ref c.unlock, 5);
+            keep(ref c.locked, 5);
+            keep(ref c.cd, 5);
+            for (int i = 0; i < 5; i++)
+            {
+                GameObject[] stars = { c.star1[i], c.star2[i], c.star3[i] };
+                for (int s = 0; s < 3; s++)
+                {
+                    stars[s].name = "star" + (s + 1);
+                    stars[s].transform.parent = c.unlock[i].transform;
+                }
+            }
+            keep(ref c.star1, 5);
+            keep(ref c.star2, 5);
+            keep(ref c.star3, 5);
+        }
     }
 
     void Start()
@@ -315,5 +341,16 @@ public class GameManager : MonoBehaviour
     T addPanel<T>(GameObject anchor) where T : Component
     {
         return addChild(anchor, typeof(T).Name).AddComponent<T>();
+    }
+
+    // 只留前 n 个，其余去掉
+    static void keep<T>(ref T[] cells, int n) where T : UnityEngine.Object
+    {
+        for (int i = n; i < cells.Length; i++)
+        {
+            Component c = cells[i] as Component;
+            Destroy(c != null ? c.gameObject : cells[i]);
+        }
+        Array.Resize(ref cells, n);
     }
 }
