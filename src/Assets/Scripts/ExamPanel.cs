@@ -15,10 +15,10 @@ public class ExamPanel : MonoBehaviour
 	public UIGrid gridExam;
 	public GameObject prefabExam;
 
-	//成绩
+	//成绩（子节点 labelScore、btnResultOk）
 	public GameObject windowResult;
-	public UILabel labelScore;
-	public GameObject btnResultOk;
+	private UILabel labelScore;
+	private GameObject btnResultOk;
 
 	private uint selExamID;
 
@@ -26,6 +26,8 @@ public class ExamPanel : MonoBehaviour
 	{
 		instance = this;
 		window = transform.Find("Window").gameObject;
+		labelScore = windowResult.transform.Find("labelScore").GetComponent<UILabel>();
+		btnResultOk = windowResult.transform.Find("btnResultOk").gameObject;
 	}
 
 	void Start()
