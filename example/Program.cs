@@ -1,5 +1,6 @@
-// The host's part, as Unity's scene would hold it: the scene root with HotUpdate, then the
-// stand-in's player loop on standard input/output.
+// The host's part, as Unity's scene would hold it: the scene root with HotUpdate (or, with the argument
+// "mouse", the whack-a-mole scene: an object with BeatMouse), then the stand-in's player loop on standard
+// input/output.
 using System;
 using UnityEngine;
 
@@ -7,7 +8,14 @@ public static class Program
 {
     public static void Main(string[] args)
     {
-        new GameObject("GameManager").AddComponent<HotUpdate>();
+        if (args.Length > 0 && args[0] == "mouse")
+        {
+            new GameObject("BeatMouse").AddComponent<BeatMouse>();
+        }
+        else
+        {
+            new GameObject("GameManager").AddComponent<HotUpdate>();
+        }
         ConsolePlayer.Run(Console.In, Console.Out);
     }
 }

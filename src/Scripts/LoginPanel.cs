@@ -760,7 +760,7 @@ public class LoginPanel : MonoBehaviour {
                 return;
             }
             FaceManager.instance.ResetRandomNameString();
-            Uri target = new Uri("ftp://203.0.113.10:1121/pic/" + FaceManager.instance.GetRandomNameString() + ".jpg");
+            Uri target = new Uri(GameManager.instance.ftpUrl + FaceManager.instance.GetRandomNameString() + ".jpg");
  
             FtpWebRequest request = WebRequest.Create(target) as FtpWebRequest;
             request.Method = "STOR";

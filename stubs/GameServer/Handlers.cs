@@ -10,6 +10,7 @@ namespace GameServer
     {
         void register()
         {
+            registerPvp();
             handlers[2400] = schoolByMac;
             handlers[2001] = userIDByAccount;
             handlers[2002] = usersByInitials;
@@ -37,6 +38,10 @@ namespace GameServer
             handlers[2302] = examEnd;
             handlers[2140] = checkinInfo;
             handlers[2141] = checkin;
+            handlers[2401] = regMac;
+            handlers[2402] = regFinger;
+            handlers[4000] = faceLiveness;
+            handlers[4002] = faceDetect;
         }
 
         // ---- issue 4: login and books

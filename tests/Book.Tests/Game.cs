@@ -8,8 +8,9 @@ using Xunit;
 namespace Book.Tests
 {
     // One game for all the tests that play it, started as the example starts it: the game server stand-in
-    // in this process, the web files served by python3's http.server, the scene root with HotUpdate, and the
-    // stand-in's player loop driven by console commands.
+    // in this process, the web files served by python3's http.server, the FTP stand-in (stubs/ftp.py, writing
+    // where the game server reads faces), the scene root with HotUpdate, and the stand-in's player loop driven
+    // by console commands.
     [CollectionDefinition("game")]
     public class GameCollection : ICollectionFixture<Game> { }
 
@@ -21,6 +22,10 @@ namespace Book.Tests
 
         readonly GameServer.Server server;
         readonly Process web;
+        readonly Process ftp;
+
+        public GameServer.Server Server { get { return server; } }
+        public static readonly string Python = File.Exists("/usr/bin/python3") ? "/usr/bin/python3" : "python3";   // Debian's, with its packages
 
         public Game()
         {
@@ -41,12 +46,23 @@ namespace Book.Tests
                     System.Threading.Thread.Sleep(100);
                 }
             }
+            if (!Answers(9121))
+            {
+                string folder = Path.GetDirectoryName(server.FaceFolder);
+                ftp = Process.Start(new ProcessStartInfo(Python, Path.Combine(root, "stubs", "ftp.py") + " 9121 " + folder) { RedirectStandardOutput = true, RedirectStandardError = true });
+                ftp.BeginOutputReadLine();   // its log, read so that it never fills the pipe
+                ftp.BeginErrorReadLine();
+                for (int i = 0; i < 100 && !Answers(9121); i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+            }
             ConsolePlayer.Speed = 20;
             new GameObject("GameManager").AddComponent<HotUpdate>();
             Assert.True(Until(() => GameManager.instance != null && GameManager.instance.versionInfo.Count > 0));
         }
 
-        static bool Answers(int port)
+        public static bool Answers(int port)
         {
             try
             {
@@ -67,6 +83,10 @@ namespace Book.Tests
             if (web != null)
             {
                 web.Kill();
+            }
+            if (ftp != null)
+            {
+                ftp.Kill();
             }
         }
 

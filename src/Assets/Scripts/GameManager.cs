@@ -112,8 +112,23 @@ public class GameManager : MonoBehaviour
         MallPanel.instance.toggleItem.startsActive = true;
         RankPanel.instance.toggleBook.startsActive = true;
         AnnouncePanel.instance.goLoginAnnounce.SetActive(false);
+        // 登录公告不在滚动公告的窗口里；滚动公告的动画由代码开始
+        AnnouncePanel.instance.goLoginAnnounce.transform.parent = AnnouncePanel.instance.transform;
+        AnnouncePanel.instance.labelAnnounce.GetComponent<TweenPosition>().enabled = false;
         PvpMainPanel.instance.transform.Find("Window/WindowPlayerInfo").gameObject.SetActive(false);
         Pvp11Panel.instance.transform.Find("Loading").gameObject.SetActive(false);
+        // 面对面：六位房间号和数字键盘在加入、观战窗口里，观战者名单在 Watcher 下；对战的连线题左右各四格
+        PvpFacePanel face = PvpFacePanel.instance;
+        keep(ref face.joinPassword, 6);
+        keep(ref face.watchPassword, 6);
+        face.joinPassword[0].transform.parent.parent = face.transform.Find("Window/JoinWindow");
+        face.joinKeyboard[0].transform.parent.parent = face.transform.Find("Window/JoinWindow");
+        face.watchPassword[0].transform.parent.parent = face.transform.Find("Window/WatchWindow");
+        face.watchKeyboard[0].transform.parent.parent = face.transform.Find("Window/WatchWindow");
+        PvpRoomPanel.instance.labelWatch[0].transform.parent.parent = PvpRoomPanel.instance.transform.Find("Window/Watcher");
+        LineMatch pvpLineMatch = Pvp11Panel.instance.transform.Find("Window/Question/LineMatch").GetComponent<LineMatch>();
+        keep(ref pvpLineMatch.leftCell, 4);
+        keep(ref pvpLineMatch.rightCell, 4);
         SchoolActivityCreatePanel.instance.transform.Find("ParticipantNumWindow").gameObject.SetActive(false);
         SchoolActivityCreatePanel.instance.transform.Find("DeviceNumWindow").gameObject.SetActive(false);
         backdoor.transform.Find("Console").gameObject.SetActive(false);
@@ -148,19 +163,14 @@ public class GameManager : MonoBehaviour
     void Start()
     {
         MessageManager.register(22400, recSchoolByMac);
+        MessageManager.register(22402, recRegFinger);
 
-        if (PlayerPrefs.HasKey("mac"))
+        using (AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
         {
-            Global.mac = PlayerPrefs.GetString("mac");
-        }
-        else
-        {
-            using (AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+            using (AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity"))
             {
-                using (AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity"))
-                {
-                    Global.mac = jo.Call<string>("GetMac");
-                }
+                Global.mac = PlayerPrefs.HasKey("mac") ? PlayerPrefs.GetString("mac") : jo.Call<string>("GetMac");
+                Global.hasFinger = jo.Call<bool>("HasFinger");
             }
         }
         if (PlayerPrefs.HasKey("schoolID"))
@@ -200,6 +210,53 @@ public class GameManager : MonoBehaviour
         DebugManager.instance.addLog("school " + Global.schoolID + " by mac " + Global.mac);
 
         LoginPanel.instance.refresh();
+
+        //家用机器记住了账号：自动登录
+        if (Global.isPrivateDevice() && PlayerPrefs.HasKey("account"))
+        {
+            connectServer(LoginPanel.instance.autoLoginByAccout);
+        }
+    }
+
+    /// <summary>
+    /// 指纹仪取到指纹（Android 调用）：用指纹登录
+    /// </summary>
+    public void onGetFinger(string template)
+    {
+        connectServer(() =>
+        {
+            LoginPanel.instance.loginWay = LoginPanel.LoginWay.Finger;
+            var request = new BookMsg.ReqLogin();
+            request.action = (byte)LoginPanel.LoginWay.Finger;
+            request.code = template;
+            request.schoolID = (uint)Global.schoolID;
+            request.platform = LoginPanel.instance.platform;
+            request.machineCode = Global.mac;
+            request.version = Application.version;
+            NetManager.instance.sendMessage(request);
+        });
+    }
+
+    /// <summary>
+    /// 指纹仪录好指纹（Android 调用）：交给服务器
+    /// </summary>
+    public void onRegFinger(string template)
+    {
+        var request = new BookMsg.ReqRegFinger();
+        request.userID = (uint)Global.userData.userID;
+        request.fingerTemplate = template;
+        NetManager.instance.sendMessage(request);
+    }
+
+    void recRegFinger(int id, byte[] data)
+    {
+        var response = new BookMsg.RecRegFinger(data);
+        ConfirmPanel.instance.show(response.msg, 1);
+        if (response.result == 0)
+        {
+            Global.userData.fingerFlag = true;
+            MainPanel.instance.checkFinger();
+        }
     }
 
     /// <summary>
@@ -273,6 +330,23 @@ public class GameManager : MonoBehaviour
     public void onDisconnect(string reason)
     {
         DebugManager.instance.addLog("connection lost: " + reason);
+        //登录着：重连（连不上每 3 秒再试），按原来的方式再登录
+        if (Global.curPanel != null)
+        {
+            InvokeRepeating("reconnect", 0, 3);
+        }
+    }
+
+    void reconnect()
+    {
+        connectServer(() =>
+        {
+            if (IsInvoking("reconnect"))
+            {
+                CancelInvoke("reconnect");
+                LoginPanel.instance.autoLogin();
+            }
+        });
     }
 
     /// <summary>

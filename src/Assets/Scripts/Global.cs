@@ -52,10 +52,10 @@ public static class Global
         return !isPrivateDevice();
     }
 
-    //学校机器才有指纹登录，特殊学校2（互动阅读测试平台）没有
+    //注册到学校的机器才有指纹登录（注册机器码成功时 LoginPanel.recRegMac 靠它保存机器码）
     public static bool canShowFinger()
     {
-        return isSchoolDevice() && specialflag != 2;
+        return isSchoolDevice();
     }
 
     //一至三年级

@@ -456,7 +456,7 @@ public class MainPanel : MonoBehaviour
                 return;
             }
 
-            Uri uri = new Uri("ftp://203.0.113.10:1121/pic/" + Global.userData.userID + ".jpg");
+            Uri uri = new Uri(GameManager.instance.ftpUrl + Global.userData.userID + ".jpg");
             FtpWebRequest ftpReq = WebRequest.Create(uri) as FtpWebRequest;
             ftpReq.Method = WebRequestMethods.Ftp.UploadFile;
             ftpReq.Credentials = new NetworkCredential("FTP_USER_PLACEHOLDER", "FTP_PASSWORD_PLACEHOLDER");

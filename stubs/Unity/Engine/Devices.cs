@@ -1,7 +1,8 @@
 // Stands in for the device side: WebCamTexture/WebCamDevice (one device "camera" when the setting camera
 // names an image file) and the Android bridge (AndroidJavaClass/AndroidJavaObject) with the activity the
-// game calls: GetMac answers setting mac; GetFinger/RegFinger send setting finger back to GameManager at the
-// next frame (onGetFinger/onRegFinger) when it is set; KillLauncher logs a line.
+// game calls: GetMac answers setting mac; HasFinger answers whether there is a fingerprint reader (setting finger
+// set); GetFinger/RegFinger send setting finger back to GameManager at the next frame (onGetFinger/onRegFinger)
+// when it is set; KillLauncher logs a line.
 using System;
 
 namespace UnityEngine;
@@ -53,6 +54,8 @@ public class AndroidJavaObject : IDisposable
         {
             case "GetMac":
                 return (T)(object)StandInSettings.Get("mac");
+            case "HasFinger":
+                return (T)(object)(StandInSettings.Get("finger").Length > 0);
             case "GetFinger":
             case "RegFinger":
                 string finger = StandInSettings.Get("finger");

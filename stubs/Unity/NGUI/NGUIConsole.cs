@@ -20,10 +20,12 @@ internal static class NGUIConsole
     }
 
     // NGUI sends OnClick to the clicked collider's object: UIEventListener, UIButton, UIToggle and game scripts get it.
+    // A mouse press on an object with a 2D collider first sends it OnMouseDown, as Unity does.
     public static string Click(GameObject go)
     {
         if (!go.activeInHierarchy) return "inactive";
         if (Disabled(go)) return "disabled";
+        if (Peek<Collider2D>(go) != null) go.SendMessage("OnMouseDown");
         go.SendMessage("OnClick");
         return null;
     }
