@@ -47,7 +47,7 @@ namespace Book.Tests
         {
             Library();
             Click(Books + "toggleLibrary");
-            Assert.True(game.Until(() => DataManager.instance.bookData.Count == 2));
+            Assert.True(game.Until(() => DataManager.instance.bookData.Count == 2 && Active(Books + "bookCells/B", 10).All(c => ConsolePlayer.FindPath(c).GetComponent<Collider>().enabled)));
             Click(Active(Books + "bookCells/B", 10).First(c => Game.Text(c + "/Name") == book));
             Click(Books + "btnAnswer");
             Assert.True(game.Until(() => Game.Active(Chapters + "gridChapter")));

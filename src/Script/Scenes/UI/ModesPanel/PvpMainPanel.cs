@@ -127,6 +127,7 @@ public class PvpMainPanel : MonoBehaviour
         MessageManager.register((int)SocketCmdEnum.REC_CANCEL_AUTO_MATCH, recCancelAutomatch);
         MessageManager.register((int)SocketCmdEnum.REC_PVP_INFO, recPvpInfo);
         MessageManager.register((int)SocketCmdEnum.REC_PVP_BOOKS, recPvpBooks);
+        MessageManager.register((int)SocketCmdEnum.REC_BRAIN_POINT, recBrainPoint);
     }
 
     //进入竞技场大厅
@@ -143,6 +144,7 @@ public class PvpMainPanel : MonoBehaviour
             CharacterManager.instance.show(name);
 
             refrshTop();
+            reqBrainPoint();
         }
         else
         {
