@@ -139,6 +139,7 @@ public class Pvp11Panel : MonoBehaviour
 	{
 		PvpMainPanel.instance.showPanel(false);
 		PvpRoomPanel.instance.showPanel(false);
+		PvpLeisureModePanel.instance.showPanel(false);
 		showPanel(true);
 		Global.roomData.roomID = rid;
 

@@ -11,6 +11,7 @@ namespace GameServer
         void register()
         {
             registerPvp();
+            registerFriend();
             handlers[2400] = schoolByMac;
             handlers[2001] = userIDByAccount;
             handlers[2002] = usersByInitials;

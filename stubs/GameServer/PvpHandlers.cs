@@ -206,22 +206,26 @@ namespace GameServer
             User u = state.user(r.U32());
             uint bookID = r.U32();
             bool ok = passedBooks(u).Contains(bookID);
-            Room room = new Room();
-            if (ok)
-            {
-                do
-                {
-                    room.id = (uint)Random.Shared.Next(100000, 1000000);
-                }
-                while (rooms.ContainsKey(room.id));
-                room.bookID = bookID;
-                room.owner = u.userID;
-                rooms[room.id] = room;
-            }
+            Room room = ok ? newRoom(bookID, u.userID) : new Room();
             ByteArray ba = frame(11301);
             ba.write((sbyte)(ok ? 1 : -1));
             ba.write(room.id);
             send(c, ba);
+        }
+
+        // a room with a new six-digit number
+        Room newRoom(uint bookID, uint owner)
+        {
+            Room room = new Room();
+            do
+            {
+                room.id = (uint)Random.Shared.Next(100000, 1000000);
+            }
+            while (rooms.ContainsKey(room.id));
+            room.bookID = bookID;
+            room.owner = owner;
+            rooms[room.id] = room;
+            return room;
         }
 
         // ReqFaceJoinRoom -> RecFaceJoinRoom: 1, -1 no room, -2 full, -3 started; RecRoomJoin to the others
@@ -338,7 +342,7 @@ namespace GameServer
             rooms.Remove(room.id);
         }
 
-        // ReqBeginMatch (the owner, with a participant) -> 11320 to every member; each player spends a brain point
+        // ReqBeginMatch (the owner, with a participant) -> 11320 to every member
         void beginMatch(Client c, Reader r)
         {
             uint userID = r.U32();
@@ -347,6 +351,13 @@ namespace GameServer
             {
                 return;
             }
+            start(room);
+            pushAll(room, frame(11320));
+        }
+
+        // the room begins (nobody joins; the players load the match); each player spends a brain point
+        void start(Room room)
+        {
             room.started = true;
             foreach (uint p in new[] { room.owner, room.participant })
             {
@@ -357,7 +368,6 @@ namespace GameServer
                 }
                 b.points = Math.Max(0, b.points - 1);
             }
-            pushAll(room, frame(11320));
         }
 
         // ---- the match

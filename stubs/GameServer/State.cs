@@ -157,6 +157,7 @@ namespace GameServer
         public uint leftTimeInDay;                  // seconds
         public Dictionary<uint, List<byte>> chapterStars = new Dictionary<uint, List<byte>>();  // bookID -> stars per chapter
         public List<uint> collect = new List<uint>();
+        public List<uint> friends = new List<uint>();   // userIDs, on both sides
 
         // not in the seed
         public string pwdHash;

@@ -3,6 +3,7 @@ using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using BookMsg;
 using Xunit;
@@ -49,6 +50,24 @@ namespace Book.Tests
             }
             return frames.FindAll(f => BinaryPrimitives.ReadInt32BigEndian(f.AsSpan(16)) == id);
         }
+
+        // sends a request and waits (the game playing on) for a frame with the reply's protocol id
+        public void Ask(Game game, MsgHead request, int reply)
+        {
+            int before = Count(reply);
+            Send(request);
+            Assert.True(game.Until(() => Count(reply) > before), "no " + reply + " for " + userID);
+        }
+
+        // once the game shows the question this player was sent last, answers it; waits for the decision
+        public void Answer(Game game, uint room, bool right)
+        {
+            Assert.True(game.Until(() => Count(11401) > 0 && Asked()?.questionIndex == Last<RecAnswer>(11401).questionIndex && !Game.Active("UI Root/Anchor/Pvp11Panel/Window/Mask")), "the game does not show the question");
+            Ask(game, new ReqAnswer { userID = userID, roomID = room, questionIndex = Last<RecAnswer>(11401).questionIndex, right = (sbyte)(right ? 1 : -1) }, 11401);
+        }
+
+        // the question the game's match shows
+        public static RecAnswer Asked() => (RecAnswer)typeof(Pvp11Panel).GetField("answerInfo", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Pvp11Panel.instance);
 
         public void Dispose() => tcp.Close();
     }

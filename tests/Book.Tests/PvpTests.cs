@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using BookMsg;
 using UnityEngine;
 using Xunit;
@@ -42,20 +41,14 @@ namespace Book.Tests
         static string Sprite(string path) => ConsolePlayer.FindPath(path).GetComponent<UISprite>().spriteName;
         static float Hp(string side) => ConsolePlayer.FindPath(Match + "Player/" + side + "/Hp").GetComponent<UISlider>().value;
         static int Effects(string name) => EffectManager.instance.transform.Cast<Transform>().Count(t => t.name == name + "(Clone)");
-        static RecAnswer Asked() => (RecAnswer)typeof(Pvp11Panel).GetField("answerInfo", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Pvp11Panel.instance);
+        static RecAnswer Asked() => PvpPlayer.Asked();
+        void Ask(PvpPlayer p, MsgHead request, int reply) => p.Ask(game, request, reply);
+        void Answer(PvpPlayer p, uint room, bool right) => p.Answer(game, room, right);
 
         PvpPlayer Player(uint userID)
         {
             players.Add(new PvpPlayer(userID, "2024900" + (userID - 1900), "90000" + (userID - 1900)));
             return players.Last();
-        }
-
-        // a raw player sends a request and waits for a frame with the reply's protocol id
-        void Ask(PvpPlayer p, MsgHead request, int reply)
-        {
-            int before = p.Count(reply);
-            p.Send(request);
-            Until(() => p.Count(reply) > before, "no " + reply + " for " + p.userID);
         }
 
         void EnterHall(string account, string password)
@@ -121,13 +114,6 @@ namespace Book.Tests
                 : right ? word.Select(ch => cells.First(x => Game.Active(x) && Game.Text(x) == ch.ToString()))
                 : cells.OrderBy(x => Game.Text(x) == word.Substring(0, 1)).Take(word.Length);
             clicks.ToList().ForEach(Click);
-        }
-
-        // once the game shows the question the raw player was sent last, the raw player answers it; waits for the decision
-        void Answer(PvpPlayer p, uint room, bool right)
-        {
-            Until(() => p.Count(11401) > 0 && Asked()?.questionIndex == p.Last<RecAnswer>(11401).questionIndex && !Game.Active(Match + "Mask"), "the game does not show the question");
-            Ask(p, new ReqAnswer { userID = p.userID, roomID = room, questionIndex = p.Last<RecAnswer>(11401).questionIndex, right = (sbyte)(right ? 1 : -1) }, 11401);
         }
 
         [Fact]

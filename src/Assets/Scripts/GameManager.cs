@@ -131,6 +131,10 @@ public class GameManager : MonoBehaviour
         keep(ref pvpLineMatch.rightCell, 4);
         SchoolActivityCreatePanel.instance.transform.Find("ParticipantNumWindow").gameObject.SetActive(false);
         SchoolActivityCreatePanel.instance.transform.Find("DeviceNumWindow").gameObject.SetActive(false);
+        // 好友格子的预制件带着脚本（克隆出来即初始化，隐藏着的界面也能填）；休闲模式的分类：全部和六类书
+        PvpFriendPanel.instance.prefabFriend.AddComponent<PvpFriendCell>();
+        PvpLeisureModePanel.instance.prefabFriend.AddComponent<PvpFriendChallengeCell>();
+        PvpLeisureModePanel.instance.transform.Find("Window/Book/Classify").GetComponent<UIPopupList>().items.AddRange(new[] { "全部", "童话", "寓言", "故事", "诗歌", "文学", "科普" });
         backdoor.transform.Find("Console").gameObject.SetActive(false);
 
         // 场景里的格数（替身给数组造十个）：答题道具两个，连线左右各四格，关卡单元两个、各五关，星星在“已解锁”下

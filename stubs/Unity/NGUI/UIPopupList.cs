@@ -1,4 +1,5 @@
 // Stand-in for NGUI's UIPopupList: a drop-down holding its selected value; the console's `select` command sets it.
+// As NGUI's, it selects its first item at Start when nothing is selected.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -18,5 +19,10 @@ public class UIPopupList : MonoBehaviour
             mValue = value;
             EventDelegate.Execute(onChange);
         }
+    }
+
+    void Start()
+    {
+        if (mValue == "" && items.Count > 0) value = items[0];
     }
 }

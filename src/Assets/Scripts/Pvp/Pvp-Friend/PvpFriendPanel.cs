@@ -71,12 +71,13 @@ public class PvpFriendPanel : MonoBehaviour
             }
         });
         MessageManager.register((int)BookMsg.MsgID.RecFriendListID, recFriendList);
+        MessageManager.register((int)BookMsg.MsgID.RecFriendStateID, recFriendState);
         MessageManager.register((int)BookMsg.MsgID.RecSearchPlayerID, recSearchPlayer);
         MessageManager.register((int)BookMsg.MsgID.RecAddFriendID, recAddFriend);
         MessageManager.register((int)BookMsg.MsgID.RecFriendApplyID, recFriendApply);
         MessageManager.register((int)BookMsg.MsgID.RecReplyFriendApplyID, recReplyFriendApply);
         MessageManager.register((int)BookMsg.MsgID.RecServerPvpFriendApplyID, recFriendApply);
-        MessageManager.register((int)BookMsg.MsgID.RecServerPvpFriendReplyID, recFriendApply);
+        MessageManager.register((int)BookMsg.MsgID.RecServerPvpFriendReplyID, recReplyFriendApply);
     }
 
     public void showPanel(bool bShow)
@@ -122,6 +123,10 @@ public class PvpFriendPanel : MonoBehaviour
         foreach (Transform trans in childs)
         {
             Destroy(trans.gameObject);
+        }
+        foreach (BookMsg.PlayerInfo info in tab == 2 ? listSearch : tab == 3 ? listApply : Global.userData.friends)
+        {
+            NGUITools.AddChild(gridFriend.gameObject, prefabFriend).GetComponent<PvpFriendCell>().setFriendData(info, tab);
         }
         gridFriend.repositionNow = true;
     }

@@ -36,15 +36,18 @@ public class SchoolActivityCreatePanel : MonoBehaviour
 
 		window = transform.Find( "Window" ).gameObject;
 		btnBack = window.transform.Find( "BackButton" ).gameObject;
+		gridBook = window.transform.Find( "ScrollView/Grid" ).GetComponent<UIGrid>();
 		popClassify = window.transform.Find( "Classify" ).GetComponent<UIPopupList>();
 		inputSearch = window.transform.Find( "Search/Input" ).GetComponent<UIInput>();
 		btnCreate = window.transform.Find( "ConfirmButton" ).GetComponent<UIButton>();
 
 		windowParticipant = transform.Find( "ParticipantNumWindow" ).gameObject;
+		inputParticipant = windowParticipant.transform.Find( "Input" ).GetComponent<UIInput>();
 		btnParticipant = windowParticipant.transform.Find( "ConfirmButton" ).gameObject;
 		btnCancelParticipant = windowParticipant.transform.Find( "CancelButton" ).gameObject;
 
 		windowDevice = transform.Find( "DeviceNumWindow" ).gameObject;
+		inputDevice = windowDevice.transform.Find( "Input" ).GetComponent<UIInput>();
 		btnDevice = windowDevice.transform.Find( "ConfirmButton" ).gameObject;
 		btnCancelDevice = windowDevice.transform.Find( "CancelButton" ).gameObject;
 	}
@@ -293,6 +296,7 @@ public class SchoolActivityCreatePanel : MonoBehaviour
 		if( msg.result == 1 )
 		{
 			Global.schoolActivityData.schoolActivityID = msg.schoolActivityID;
+			showPanel( false );
 			SchoolActivityPanel.instance.reqSchoolActivityInfo();
 		}
 		else

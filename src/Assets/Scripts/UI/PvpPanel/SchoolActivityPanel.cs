@@ -21,6 +21,9 @@ public class SchoolActivityPanel : MonoBehaviour
 		
 		window = transform.Find( "Window" ).gameObject;
 		btnBack = window.transform.Find( "BackButton" ).gameObject;
+		gridMatch = window.transform.Find( "ScrollView/Grid" ).GetComponent<UIGrid>();
+		labelScore = window.transform.Find( "Score" ).GetComponent<UILabel>();
+		sliderMatch = window.transform.Find( "Slider" ).GetComponent<UISlider>();
 	}
 	
 	// Use this for initialization
@@ -31,6 +34,8 @@ public class SchoolActivityPanel : MonoBehaviour
 			showPanel( false );
 			PvpMainPanel.instance.showPanel( true );
 		};
+
+		MessageManager.register( 13004, recSchoolActivityInfo );
 	}
 	
 	//显示面板

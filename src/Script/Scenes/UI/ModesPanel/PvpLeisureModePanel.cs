@@ -50,6 +50,14 @@ public class PvpLeisureModePanel : MonoBehaviour
             showPanel(false);
             PvpMainPanel.instance.showPanel(true);
         };
+
+        for (int i = 1; i < popClassify.items.Count; i++)
+        {
+            dicBookType[i] = popClassify.items[i];
+        }
+        MessageManager.register((int)BookMsg.MsgID.RecFriendStateID, recFriendState);
+        MessageManager.register((int)BookMsg.MsgID.RecChallengeFriendID, recChallengeFriend);
+        MessageManager.register((int)BookMsg.MsgID.RecMatchID, recMatch);
     }
 
     public void showPanel(bool bShow)
@@ -59,6 +67,10 @@ public class PvpLeisureModePanel : MonoBehaviour
         {
             Global.curPanel = gameObject;
             BgManager.instance.show(BgManager.BgTex.Pvp);
+            if (Global.userData.friends.Count == 0)
+            {
+                PvpFriendPanel.instance.reqFriendList();
+            }
             InvokeRepeating("reqFriendState", 0, 3);
         }
         else
@@ -78,8 +90,11 @@ public class PvpLeisureModePanel : MonoBehaviour
             Object.Destroy(go.gameObject);
         }
 
-        for (int i = 0; i < Global.userData.passBooks.Count; i++)
+        for (int i = 0; i < popBooks.Count; i++)
         {
+            var cell = NGUITools.AddChild(gridBook.gameObject, prefabBook).GetComponent<PvpBookCell>();
+            cell.setBook(popBooks[i], selBook);
+            cell.selBook(cell.bookID == selBookID);
         }
         gridBook.repositionNow = true;
     }
@@ -110,6 +125,7 @@ public class PvpLeisureModePanel : MonoBehaviour
                 popBooks.Add(data);
             }
         }
+        refreshBook();
     }
 
     void reqFriendState()

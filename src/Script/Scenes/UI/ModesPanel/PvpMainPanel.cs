@@ -33,6 +33,7 @@ public class PvpMainPanel : MonoBehaviour
 
     GameObject btnFace;//好友
     GameObject btnAutomatch;//匹配
+    GameObject btnFriend, btnLeisure, btnSchoolActivity;//好友、休闲模式、学校活动
 
     //等待匹配
     GameObject windowWaitMatch;
@@ -78,6 +79,9 @@ public class PvpMainPanel : MonoBehaviour
 
         btnFace = windowMain.transform.Find("FaceButton").gameObject;
         btnAutomatch = windowMain.transform.Find("AutomatchButton").gameObject;
+        btnFriend = windowMain.transform.Find("FriendButton").gameObject;
+        btnLeisure = windowMain.transform.Find("LeisureButton").gameObject;
+        btnSchoolActivity = windowMain.transform.Find("SchoolActivityButton").gameObject;
 
         windowWaitMatch = window.transform.Find("WindowWaitMatch").gameObject;
         labelWaitSeconds = windowWaitMatch.transform.Find("Timer").GetComponent<UILabel>();
@@ -98,6 +102,24 @@ public class PvpMainPanel : MonoBehaviour
         {
             showPanel(false);
             PvpFacePanel.instance.showPanel(true);
+        };
+
+        UIEventListener.Get(btnFriend).onClick = (go) =>
+        {
+            showPanel(false);
+            PvpFriendPanel.instance.showPanel(true);
+        };
+
+        UIEventListener.Get(btnLeisure).onClick = (go) =>
+        {
+            showPanel(false);
+            PvpLeisureModePanel.instance.showPanel(true);
+        };
+
+        UIEventListener.Get(btnSchoolActivity).onClick = (go) =>
+        {
+            showPanel(false);
+            SchoolActivityCreatePanel.instance.showPanel(true);
         };
 
         UIEventListener.Get(btnAutomatch).onClick = (go) =>

@@ -220,7 +220,7 @@ namespace BookMsg
         }
     }
 
-    // 上行消息格式（好友申请列表；推送 11510/11511 也按此格式解析）
+    // 上行消息格式（好友申请列表；推送 11510 也按此格式解析）
     public class RecFriendApply : MsgHead
     {
         public List<PlayerInfo> listPlayer = new List<PlayerInfo>();
@@ -274,7 +274,7 @@ namespace BookMsg
         }
     }
 
-    // 上行消息格式（回复好友申请）
+    // 上行消息格式（回复好友申请；推送 11511 给申请人也按此格式解析，friend 为回复人）
     public class RecReplyFriendApply : MsgHead
     {
         public byte reply;
