@@ -90,15 +90,7 @@ namespace GameServer
             List<User> list = hash == null ? new List<User>() : state.users.FindAll(u => faces.TryGetValue(u.userID, out string f) && f == hash);
             ByteArray ba = frame(14002);
             ba.write((byte)(hash != null ? 0 : 1));
-            ba.write((ushort)list.Count);
-            foreach (User u in list)
-            {
-                ba.write(u.userID);
-                ba.write(u.account);
-                ba.write(u.name);
-                ba.write(u.gradeNo);
-                ba.write(u.classNo);
-            }
+            writeUsers(ba, list);
             send(c, ba);
         }
     }

@@ -80,6 +80,13 @@ namespace GameServer
             uint schoolID = r.U32();
             List<User> list = state.users.FindAll(u => schoolID == state.school.id && u.initials == pinyin);
             ByteArray ba = frame(22002);
+            writeUsers(ba, list);
+            send(c, ba);
+        }
+
+        // PinyinInfo and FaceDetectInfo: userID, account, name, gradeNo, classNo
+        static void writeUsers(ByteArray ba, List<User> list)
+        {
             ba.write((ushort)list.Count);
             foreach (User u in list)
             {
@@ -89,7 +96,6 @@ namespace GameServer
                 ba.write(u.gradeNo);
                 ba.write(u.classNo);
             }
-            send(c, ba);
         }
 
         // ReqLogin -> RecLogin: 1 ok, -1 wrong account/password, -2 bad QR code, -3 finger mismatch, -4 version too low
@@ -439,36 +445,28 @@ namespace GameServer
             send(c, ba);
         }
 
-        // ReqUseCloth -> RecUseCloth: only an owned one
+        // ReqUseCloth -> RecUseCloth, ReqUsePet -> RecUsePet: only an owned one
         void useCloth(Client c, Reader r)
         {
             User u = state.user(r.U32());
-            uint clothID = r.U32();
-            bool ok = itemCount(u, clothID) > 0;
-            if (ok)
-            {
-                u.cloth = clothID;
-            }
-            ByteArray ba = frame(22111);
-            ba.write((sbyte)(ok ? 1 : -1));
-            ba.write(u.cloth);
-            send(c, ba);
+            u.cloth = use(c, 22111, u, r.U32(), u.cloth);
         }
 
-        // ReqUsePet -> RecUsePet: only an owned one
         void usePet(Client c, Reader r)
         {
             User u = state.user(r.U32());
-            uint petID = r.U32();
-            bool ok = itemCount(u, petID) > 0;
-            if (ok)
-            {
-                u.pet = petID;
-            }
-            ByteArray ba = frame(22112);
+            u.pet = use(c, 22112, u, r.U32(), u.pet);
+        }
+
+        // answers with the one now in use
+        uint use(Client c, int id, User u, uint itemID, uint current)
+        {
+            bool ok = itemCount(u, itemID) > 0;
+            ByteArray ba = frame(id);
             ba.write((sbyte)(ok ? 1 : -1));
-            ba.write(u.pet);
+            ba.write(ok ? itemID : current);
             send(c, ba);
+            return ok ? itemID : current;
         }
 
         // ReqMallInfo -> RecMallInfo: the item ids on sale

@@ -125,17 +125,7 @@ namespace GameServer
 
         bool read(Stream s, byte[] buffer, int offset, int count)
         {
-            while (count > 0)
-            {
-                int n = s.Read(buffer, offset, count);
-                if (n <= 0)
-                {
-                    return false;
-                }
-                offset += n;
-                count -= n;
-            }
-            return true;
+            return s.ReadAtLeast(buffer.AsSpan(offset, count), count, false) == count;
         }
 
         void dispatch(Client c, int id, byte[] data)
