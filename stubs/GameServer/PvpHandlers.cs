@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using Crc64;
 
 namespace GameServer
 {
@@ -190,12 +189,11 @@ namespace GameServer
             ba.write(room.type(userID));
         }
 
-        // to the room's members (but one); send() leaves the frame's check code in it, so it goes back to the seed first
+        // to the room's members (but one)
         void pushAll(Room room, ByteArray ba, uint except = 0)
         {
             foreach (uint m in room.members().Where(m => m != except))
             {
-                ba.update(CRC64.DEFAULT_CHECK_CODE, 8);
                 push(m, ba);
             }
         }

@@ -161,6 +161,7 @@ namespace GameServer
         void send(Client c, ByteArray ba)
         {
             ba.update((uint)(ba.size - 4), 0);
+            ba.update(CRC64.DEFAULT_CHECK_CODE, 8);
             ba.update(CRC64.Compute(ba.getBytes()), 8);
             byte[] bytes = ba.getBytes();
             try
