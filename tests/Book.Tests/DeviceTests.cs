@@ -242,6 +242,15 @@ namespace Book.Tests
         }
 
         [Fact]
+        public void J8_ANewPasswordIsTheOneRememberedForTheNextStart()
+        {
+            game.LogIn("20241110", "111010");
+            game.ChangePassword("111010", "101011", "101011", "密码修改成功");
+            Start();
+            LoggedInAs("改改");
+        }
+
+        [Fact]
         public void J9_LoginNoticesShowOnceAndScrollOneAfterAnother()
         {
             game.LogIn("20241109", "110909");

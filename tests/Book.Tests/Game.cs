@@ -129,6 +129,18 @@ namespace Book.Tests
             Assert.True(Until(() => Active(Main + "labelName")), "not logged in as " + account);
         }
 
+        // the setting window's password change, and the message it answers with
+        public void ChangePassword(string old, string new1, string new2, string message)
+        {
+            Do("click " + Main + "btnSetting");
+            Do("click " + Main + "btnModifyPwd");
+            Do("type " + Main + "inputOldPwd " + old);
+            Do("type " + Main + "inputNewPwd1 " + new1);
+            Do("type " + Main + "inputNewPwd2 " + new2);
+            Do("click " + Main + "btnSavePwd");
+            Confirmed(message);
+        }
+
         public void LogOut()
         {
             if (Active(Main + "btnLogout"))

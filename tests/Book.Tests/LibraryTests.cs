@@ -159,18 +159,18 @@ namespace Book.Tests
             Assert.True(game.Until(() => Game.Text(Answer + "labelCountdown") == "3") && game.Until(() => Game.Text(Answer + "labelCountdown") == "GO"));
             int combo = Effects("prefabCombo0");
             QuestionData q = Ask(1);
-            Assert.Equal(new[] { "1", "0" }, new[] { 0, 1 }.Select(i => Game.Text(Answer + "items/I" + i + "/Count")));
+            Assert.Equal(new[] { "1", "0" }, new[] { 0, 1 }.Select(i => Game.Text(Answer + "nodeItem/items/I" + i + "/Count")));
             game.Do("wait 15");
             float left = LeftTime();
-            Click(Answer + "items/I0");
-            Assert.True(game.Until(() => LeftTime() > left + 8 && Game.Text(Answer + "items/I0/Count") == "0"));
-            Click(Answer + "items/I0");
-            Assert.Equal(Color.gray, ConsolePlayer.FindPath(Answer + "items/I0/Icon").GetComponent<UISprite>().color);
-            Click(Answer + "items/I1");
+            Click(Answer + "nodeItem/items/I0");
+            Assert.True(game.Until(() => LeftTime() > left + 8 && Game.Text(Answer + "nodeItem/items/I0/Count") == "0"));
+            Click(Answer + "nodeItem/items/I0");
+            Assert.Equal(Color.gray, ConsolePlayer.FindPath(Answer + "nodeItem/items/I0/Icon").GetComponent<UISprite>().color);
+            Click(Answer + "nodeItem/items/I1");
             game.Confirmed("购买成功");
-            Assert.Equal("1", Game.Text(Answer + "items/I1/Count"));
-            Click(Answer + "items/I1");
-            Assert.True(game.Until(() => !Game.Active(Answer + "flyIcon") && Game.Text(Answer + "items/I1/Count") == "0"));
+            Assert.Equal("1", Game.Text(Answer + "nodeItem/items/I1/Count"));
+            Click(Answer + "nodeItem/items/I1");
+            Assert.True(game.Until(() => !Game.Active(Answer + "flyIcon") && Game.Text(Answer + "nodeItem/items/I1/Count") == "0"));
             if (!Game.Active(Answer + "mask"))
             {
                 Reply(q, true);
@@ -236,12 +236,15 @@ namespace Book.Tests
         }
 
         [Fact]
-        public void TheRoundEndsWhenTheTimeRunsOutAndTheChapterCoolsDown()
+        public void TheRoundEndsWhenTheTimeRunsOutWithNoBlackScreenOnASchoolMachineAndTheChapterCoolsDown()
         {
+            Global.schoolID = 1;   // a machine registered to the school: no black screen while a chapter is answered
             game.LogIn("20248006", "800006");
             Enter("夏洛的网", 1);
             Ask(1);
-            Assert.True(game.Until(() => Game.Active(Result + "btnBack"), 200));
+            Assert.True(game.Until(() => Game.Active(Result + "btnBack") || Game.Active("UI Root/Anchor/BlackPanel/Window"), 200));
+            Global.schoolID = 0;
+            Assert.True(Game.Active(Result + "btnBack"), "black screen during the round");
             Assert.Equal(new[] { "False", "0", "0", "" }, new[] { Global.gameData.result.win.ToString(), Stars().ToString(), Game.Text(Result + "labelGold"), Game.Text(Answer + "labelQuestion") });
             Click(Result + "btnBack");
             Assert.True(game.Until(() => Game.Active(Chapter(1) + "cd/C0") && Game.Text(Chapter(1) + "cd/C0").EndsWith("秒")));

@@ -87,30 +87,19 @@ namespace Book.Tests
             }
         }
 
-        void ChangePassword(string old, string new1, string new2, string message)
-        {
-            game.Do("click " + Game.Main + "btnSetting");
-            game.Do("click " + Game.Main + "btnModifyPwd");
-            game.Do("type " + Game.Main + "inputOldPwd " + old);
-            game.Do("type " + Game.Main + "inputNewPwd1 " + new1);
-            game.Do("type " + Game.Main + "inputNewPwd2 " + new2);
-            game.Do("click " + Game.Main + "btnSavePwd");
-            game.Confirmed(message);
-        }
-
         [Fact]
         public void PasswordChangeChecksItsInputAndTheNewPasswordWorks()
         {
             game.LogIn("20240102", "abc123");
-            ChangePassword("", "abc1234", "abc1234", "请输入旧密码");
-            ChangePassword("abc123", "", "abc1234", "请输入新密码");
-            ChangePassword("abc123", "abc1234", "", "请确认新密码");
-            ChangePassword("abc123", "abc1234", "abc1235", "两次密码输入不一致");
-            ChangePassword("abc123", "abc12", "abc12", "密码不能小于6位");
-            ChangePassword("wrong99", "abc1234", "abc1234", "密码修改失败");
-            ChangePassword("abc123", "abc1234", "abc1234", "密码修改成功");
+            game.ChangePassword("", "abc1234", "abc1234", "请输入旧密码");
+            game.ChangePassword("abc123", "", "abc1234", "请输入新密码");
+            game.ChangePassword("abc123", "abc1234", "", "请确认新密码");
+            game.ChangePassword("abc123", "abc1234", "abc1235", "两次密码输入不一致");
+            game.ChangePassword("abc123", "abc12", "abc12", "密码不能小于6位");
+            game.ChangePassword("wrong99", "abc1234", "abc1234", "密码修改失败");
+            game.ChangePassword("abc123", "abc1234", "abc1234", "密码修改成功");
             game.LogIn("20240102", "abc1234");
-            ChangePassword("abc1234", "abc123", "abc123", "密码修改成功");
+            game.ChangePassword("abc1234", "abc123", "abc123", "密码修改成功");
             game.LogOut();
         }
 

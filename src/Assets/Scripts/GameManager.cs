@@ -108,6 +108,7 @@ public class GameManager : MonoBehaviour
         MainPanel.instance.UIRoot = uiRoot;
         BooksPanel.instance.windowSearch.SetActive(false);
         AccountPanel.instance.windowHint.SetActive(false);
+        ChapterPanel.instance.hintWindow.SetActive(false);
         BagPanel.instance.toggleItem.startsActive = true;
         MallPanel.instance.toggleItem.startsActive = true;
         RankPanel.instance.toggleBook.startsActive = true;
@@ -126,9 +127,7 @@ public class GameManager : MonoBehaviour
         face.watchPassword[0].transform.parent.parent = face.transform.Find("Window/WatchWindow");
         face.watchKeyboard[0].transform.parent.parent = face.transform.Find("Window/WatchWindow");
         PvpRoomPanel.instance.labelWatch[0].transform.parent.parent = PvpRoomPanel.instance.transform.Find("Window/Watcher");
-        LineMatch pvpLineMatch = Pvp11Panel.instance.transform.Find("Window/Question/LineMatch").GetComponent<LineMatch>();
-        keep(ref pvpLineMatch.leftCell, 4);
-        keep(ref pvpLineMatch.rightCell, 4);
+        keepLineMatch(Pvp11Panel.instance.transform.Find("Window/Question/LineMatch").GetComponent<LineMatch>());
         SchoolActivityCreatePanel.instance.transform.Find("ParticipantNumWindow").gameObject.SetActive(false);
         SchoolActivityCreatePanel.instance.transform.Find("DeviceNumWindow").gameObject.SetActive(false);
         // 好友格子的预制件带着脚本（克隆出来即初始化，隐藏着的界面也能填）；休闲模式的分类：全部和六类书
@@ -137,10 +136,10 @@ public class GameManager : MonoBehaviour
         PvpLeisureModePanel.instance.transform.Find("Window/Book/Classify").GetComponent<UIPopupList>().items.AddRange(new[] { "全部", "童话", "寓言", "故事", "诗歌", "文学", "科普" });
         backdoor.transform.Find("Console").gameObject.SetActive(false);
 
-        // 场景里的格数（替身给数组造十个）：答题道具两个，连线左右各四格，关卡单元两个、各五关，星星在“已解锁”下
+        // 场景里的格数（替身给数组造十个）：答题道具两个、在道具节点下，连线左右各四格，关卡单元两个、各五关，星星在“已解锁”下
         keep(ref AnswerPanel.instance.items, 2);
-        keep(ref AnswerPanel.instance.linematch.leftCell, 4);
-        keep(ref AnswerPanel.instance.linematch.rightCell, 4);
+        AnswerPanel.instance.items[0].transform.parent.parent = AnswerPanel.instance.nodeItem.transform;
+        keepLineMatch(AnswerPanel.instance.linematch);
         ChapterCell[] chapterCells = ChapterPanel.instance.gridChapter.GetComponentsInChildren<ChapterCell>(true);
         keep(ref chapterCells, 2);
         foreach (ChapterCell c in chapterCells)
@@ -191,7 +190,8 @@ public class GameManager : MonoBehaviour
         startInitAsset();
 
         LoginPanel.instance.showPanel(true);
-        LoginPanel.instance.refresh();
+        if (PlayerPrefs.HasKey("schoolID"))
+            LoginPanel.instance.refresh();
 
         connectServer(() =>
         {
@@ -422,6 +422,17 @@ public class GameManager : MonoBehaviour
     }
 
     // 只留前 n 个，其余去掉
+    static void keepLineMatch(LineMatch lineMatch)
+    {
+        keep(ref lineMatch.leftCell, 4);
+        keep(ref lineMatch.rightCell, 4);
+        keep(ref lineMatch.leftSelect, 4);
+        keep(ref lineMatch.leftMatch, 4);
+        keep(ref lineMatch.rightMatch, 4);
+        keep(ref lineMatch.line, 4);
+        keep(ref lineMatch.rightPoint, 4);
+    }
+
     static void keep<T>(ref T[] cells, int n) where T : UnityEngine.Object
     {
         for (int i = n; i < cells.Length; i++)

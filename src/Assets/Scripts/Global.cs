@@ -10,7 +10,7 @@ public enum GameState
     Normal,
     Answer,
     PK,
-    Input,
+    Input = Answer,
 }
 
 public enum SEVER_TYPE

@@ -369,6 +369,8 @@ public class MainPanel : MonoBehaviour
         BookMsg.RecChangePwd msg = new BookMsg.RecChangePwd(data);
         if (msg.result == 1) {
             ConfirmPanel.instance.show("密码修改成功", ConfirmPanel.ConfirmType.Ok);
+            if (PlayerPrefs.HasKey("password"))
+                PlayerPrefs.SetString("password", HttpManager.instatce.makeMD5(Global.userData.userID + "@jalvoto@" + inputNewPwd1.value.ToLower()));
         }
 
         else {
