@@ -8,14 +8,18 @@
 //   show [PATH]         the active objects under PATH (or all roots), two spaces of indent per depth:
 //                       "name" or "name: <NGUI description>"
 //   quit
-// PATH is a full path from a root, e.g. "UI Root/Anchor/LoginPanel/btnLogin"; names may hold spaces. For
+// PATH is a full path from a root, e.g. "UI Root/Anchor/LoginPanel/btnLogin"; names may hold spaces. A part
+// "name#N" picks the Nth active object of that name among its siblings (cells cloned from one prefab share
+// a name), e.g. "UI Root/Anchor/LoginPanel/Window/gridName/prefabName(Clone)#2"; a plain name, the first. For
 // type and select, PATH is the longest run of leading words that names an existing object; the rest of the
 // line (possibly empty) is TEXT/VALUE.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 
@@ -100,32 +104,28 @@ public static class ConsolePlayer
 
     public static GameObject FindPath(string path)
     {
-        string[] parts = path.Trim().Trim('/').Split('/');
-        foreach (GameObject root in Scene.roots)
-        {
-            GameObject found = Match(root, parts, 0);
-            if (!ReferenceEquals(found, null))
-            {
-                return found;
-            }
-        }
-        return null;
+        return Match(Scene.roots, path.Trim().Trim('/').Split('/'), 0);
     }
 
-    static GameObject Match(GameObject go, string[] parts, int i)
+    // The object at parts[i..] among these siblings: "name#N" is the Nth active one of that name, a plain
+    // name the first one that the rest of the path matches under.
+    static GameObject Match(IEnumerable<GameObject> siblings, string[] parts, int i)
     {
-        if (go.destroyed || go.name != parts[i])
+        string name = parts[i];
+        int hash = name.LastIndexOf('#'), nth = 0;
+        bool numbered = hash > 0 && int.TryParse(name.Substring(hash + 1), out nth) && nth > 0;
+        if (numbered)
         {
-            return null;
+            name = name.Substring(0, hash);
         }
-        if (i == parts.Length - 1)
+        foreach (GameObject go in siblings)
         {
-            return go;
-        }
-        foreach (Transform child in go.transform.children)
-        {
-            GameObject found = Match(child.go, parts, i + 1);
-            if (!ReferenceEquals(found, null))
+            if (go.destroyed || go.name != name || (numbered && (!go.activeSelf || --nth > 0)))
+            {
+                continue;
+            }
+            GameObject found = i == parts.Length - 1 ? go : Match(go.transform.children.Select(t => t.go), parts, i + 1);
+            if (!ReferenceEquals(found, null) || numbered)
             {
                 return found;
             }
