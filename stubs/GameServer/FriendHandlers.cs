@@ -154,24 +154,31 @@ namespace GameServer
 
         // ---- leisure mode
 
-        // ReqMatch (type 1, on a book) -> RecMatch 1, then the pairing
+        // ReqMatch (type 1, on a book) -> RecMatch 1, then the pairing; -1 on a book the user hasn't passed
         void match(Client c, Reader r)
         {
             uint userID = r.U32();
             uint bookID = r.U32();
+            bool ok = passedBooks(state.user(userID)).Contains(bookID);
             ByteArray ba = frame(11202);
-            ba.write((sbyte)1);
+            ba.write((sbyte)(ok ? 1 : -1));
             send(c, ba);
-            pair(userID, bookID, 0);
+            if (ok)
+            {
+                pair(userID, bookID, 0);
+            }
         }
 
-        // ReqChallengeFriend -> 11506 (no body), then the pairing
+        // ReqChallengeFriend -> 11506 (no body), then the pairing; none on a book the user hasn't passed
         void challengeFriend(Client c, Reader r)
         {
             uint userID = r.U32();
             uint bookID = r.U32();
             send(c, frame(11506));
-            pair(userID, bookID, r.U32());
+            if (passedBooks(state.user(userID)).Contains(bookID))
+            {
+                pair(userID, bookID, r.U32());
+            }
         }
 
         // pairs the user with a player waiting for him (a match on the same book; the friend's challenge back), else the
