@@ -421,7 +421,7 @@ public class GameManager : MonoBehaviour
         return addChild(anchor, typeof(T).Name).AddComponent<T>();
     }
 
-    // 只留前 n 个，其余去掉
+    // 连线题：左右格子、选中和连上的标记、连线、右端点，各留四个
     static void keepLineMatch(LineMatch lineMatch)
     {
         keep(ref lineMatch.leftCell, 4);
@@ -433,6 +433,7 @@ public class GameManager : MonoBehaviour
         keep(ref lineMatch.rightPoint, 4);
     }
 
+    // 只留前 n 个，其余去掉
     static void keep<T>(ref T[] cells, int n) where T : UnityEngine.Object
     {
         for (int i = n; i < cells.Length; i++)
