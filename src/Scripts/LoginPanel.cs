@@ -623,7 +623,7 @@ public class LoginPanel : MonoBehaviour {
                 }
             }
             Application.Quit();
-
+            return true;
         }
         else if (txt == "sxlmlogon")
         {
@@ -779,7 +779,7 @@ public class LoginPanel : MonoBehaviour {
             {
                 var request2 = new BookMsg.ReqFaceDetectLogin();
                 request2.facename = FaceManager.instance.GetRandomNameString();
-                request2.schoolID = (uint)3;
+                request2.schoolID = (uint)Global.schoolID;
                 NetManager.instance.sendMessage(request2);
                 DebugManager.instance.addLog("facename = " + request2.facename + ", schoolID = " + request2.schoolID);
             });

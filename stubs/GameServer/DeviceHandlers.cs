@@ -81,13 +81,13 @@ namespace GameServer
             send(c, ba);
         }
 
-        // ReqFaceDetectLogin -> RecFaceDetectLogin: the users whose registered face is the uploaded image;
+        // ReqFaceDetectLogin -> RecFaceDetectLogin: the users of the school whose registered face is the uploaded image;
         // result 1 when there is no such image
         void faceDetect(Client c, Reader r)
         {
             string hash = face(r.Str());
-            r.U32();
-            List<User> list = hash == null ? new List<User>() : state.users.FindAll(u => faces.TryGetValue(u.userID, out string f) && f == hash);
+            uint schoolID = r.U32();
+            List<User> list = hash == null || schoolID != state.school.id ? new List<User>() : state.users.FindAll(u => faces.TryGetValue(u.userID, out string f) && f == hash);
             ByteArray ba = frame(14002);
             ba.write((byte)(hash != null ? 0 : 1));
             writeUsers(ba, list);

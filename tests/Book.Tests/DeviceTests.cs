@@ -203,10 +203,11 @@ namespace Book.Tests
             Word("sxlmcleancache");
             Word("sxlmkilllauncher");
             Assert.False(Game.Active(Game.Confirm + "Label"));
-            Word("sxlmquit");   // quits, then goes on with a login without an account
+            Word("sxlmquit");   // quits, and no login follows
             Assert.True(ConsolePlayer.Quitting);
             ConsolePlayer.Quitting = false;
-            game.Confirmed("请输入账号");
+            game.Do("wait 1");
+            Assert.False(Game.Active(Game.Confirm + "Label"));
 
             // more than ten clicks within three seconds open the backdoor's console (sxlmpvp leaves the login
             // panel: Dispose starts the game again)

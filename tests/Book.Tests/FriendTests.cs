@@ -98,7 +98,7 @@ namespace Book.Tests
             game.Do("type " + Friend + "Search/Input 华申请");
             Click(Friend + "Search/SearchButton");
             Until(() => Names(Friends).SequenceEqual(new[] { "华申请" }), "not found");
-            Assert.True(Game.Text(Friends + "/prefabFriend(Clone)/Title") == "一年级1班" && !Game.Active(Friends + "/prefabFriend(Clone)/AgreeButton"));
+            Assert.True(Game.Text(Friends + "/prefabFriend(Clone)/Class") == "一年级1班" && !Game.Active(Friends + "/prefabFriend(Clone)/AgreeButton"));
             PvpPlayer other = Player(1952);
             Click(Friends + "/prefabFriend(Clone)/AddButton");
             game.Confirmed("已发送邀请");
@@ -129,6 +129,12 @@ namespace Book.Tests
             Open(4, "LeisureButton");
             Until(() => Names(Leisure + "Friend/ScrollView/Grid").SequenceEqual(new[] { "陶对战" }), "no friend");
             Assert.Equal(new[] { "小王子", "夏洛的网" }, Names(Books));
+            BookData charlotte = DataManager.instance.getBookData(2);
+            DataManager.instance.bookData.Remove(2);   // a passed book not downloaded yet is left out
+            game.Do("select " + Leisure + "Book/Classify 寓言");
+            Assert.Empty(Names(Books));
+            DataManager.instance.bookData[2] = charlotte;
+            game.Do("select " + Leisure + "Book/Classify 全部");
             game.Do("select " + Leisure + "Book/Classify 寓言");
             Assert.Equal(new[] { "夏洛的网" }, Names(Books));
             game.Do("select " + Leisure + "Book/Classify 童话");

@@ -131,6 +131,16 @@ namespace Book.Tests
         }
 
         [Fact]
+        public void RuleAnEmptyLibraryOpensWhenItsListArrives()
+        {
+            game.LogIn("20249004", "900004");   // grade 2: no books
+            Click(Game.Main + "btnEnter");
+            Assert.True(game.Until(() => Game.Active(Books + "btnBack")) && Names().Length == 0);
+            Click(Books + "btnBack");
+            game.LogOut();
+        }
+
+        [Fact]
         public void ChaptersShowStarsAndLocksAndTheLastAnsweredBook()
         {
             game.LogIn("20248001", "800001");
@@ -241,11 +251,14 @@ namespace Book.Tests
             Global.schoolID = 1;   // a machine registered to the school: no black screen while a chapter is answered
             game.LogIn("20248006", "800006");
             Enter("夏洛的网", 1);
-            Ask(1);
-            Assert.True(game.Until(() => Game.Active(Result + "btnBack") || Game.Active("UI Root/Anchor/BlackPanel/Window"), 200));
+            QuestionData q = Ask(1);
+            Assert.True(game.Until(() => LeftTime() < 0.9f, 200));
+            Reply(q, true);   // in the last second: the round ends before the next question is due, and stays ended
+            Assert.True(game.Until(() => Game.Active(Result + "btnBack") || Game.Active("UI Root/Anchor/BlackPanel/Window")));
             Global.schoolID = 0;
             Assert.True(Game.Active(Result + "btnBack"), "black screen during the round");
-            Assert.Equal(new[] { "False", "0", "0", "" }, new[] { Global.gameData.result.win.ToString(), Stars().ToString(), Game.Text(Result + "labelGold"), Game.Text(Answer + "labelQuestion") });
+            game.Do("wait 2");
+            Assert.Equal(new[] { "False", "0", "1", "" }, new[] { Global.gameData.result.win.ToString(), Stars().ToString(), Game.Text(Result + "labelGold"), Game.Text(Answer + "labelQuestion") });
             Click(Result + "btnBack");
             Assert.True(game.Until(() => Game.Active(Chapter(1) + "cd/C0") && Game.Text(Chapter(1) + "cd/C0").EndsWith("秒")));
             Click(Chapter(1) + "cell/0");

@@ -120,6 +120,19 @@ namespace Book.Tests
         }
 
         [Fact]
+        public void AnInsertedUInt16IsInNetworkOrderAsTheReaderReadsIt()
+        {
+            ByteArray ba = new ByteArray();
+            ba.write((ushort)0x0506);
+            ba.insert(0x0102, 0);
+            ushort first = 0, second = 0;
+            ByteArray read = new ByteArray(ba.getBytes());
+            read.read(ref first);
+            read.read(ref second);
+            Assert.Equal(new ushort[] { 0x0102, 0x0506 }, new[] { first, second });
+        }
+
+        [Fact]
         public void AnyCorruptedByteFailsTheCheck()
         {
             byte[] good = PackLogin();

@@ -459,7 +459,7 @@ public class AnswerPanel : MonoBehaviour {
 	
 	//答题结束
 	private void answerOver() {
-		CancelInvoke("flashTimer");
+		CancelInvoke();
 		playing = false;
 
 		if (gameData.isExam) {

@@ -56,6 +56,10 @@ public class BooksPanel : MonoBehaviour
     private List<BookMsg.BookInfo> tabBooks = new List<BookMsg.BookInfo>();
     private List<BookMsg.BookInfo> searchBooks = new List<BookMsg.BookInfo>();
     private int page = 1;
+    /// <summary>
+    /// 图书馆为空时打开，等图书列表到达后显示
+    /// </summary>
+    private bool opening;
     
     void Awake()
     {
@@ -227,6 +231,7 @@ public class BooksPanel : MonoBehaviour
         page = 1;
         if (library.Count == 0)
         {
+            opening = true;
             reqBook();
         }
         else
@@ -262,6 +267,14 @@ public class BooksPanel : MonoBehaviour
     {
         BookMsg.RecBook rec = new BookMsg.RecBook(data);
         library = new List<BookMsg.BookInfo>(rec.listBook);
+        if (opening)
+        {
+            opening = false;
+            MainPanel.instance.showPanel(false);
+            showPanel(true);
+            toggleHot.value = true;
+            refresh();
+        }
     }
 
     private void refresh(bool f = true)

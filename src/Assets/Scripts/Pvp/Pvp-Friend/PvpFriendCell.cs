@@ -4,16 +4,16 @@ public class PvpFriendCell : MonoBehaviour
 {
     UISprite spriteHead;
     UILabel labelClass, labelName, labelState;
-    UISprite spriteTitle;
+    UILabel labelTitle;
     GameObject btnDetail, btnAdd, btnAgree, btnRefuse;
     BookMsg.PlayerInfo data;
     void Awake()
     {
         spriteHead = transform.Find("Head").GetComponent<UISprite>();
-        labelClass = transform.Find("Title").GetComponent<UILabel>();
+        labelClass = transform.Find("Class").GetComponent<UILabel>();
         labelName = transform.Find("Name").GetComponent<UILabel>();
         labelState = transform.Find("State").GetComponent<UILabel>();
-        spriteTitle = transform.Find("Title").GetComponent<UISprite>();
+        labelTitle = transform.Find("Title").GetComponent<UILabel>();
         btnDetail = transform.Find("DetailButton").gameObject;
         btnAdd = transform.Find("AddButton").gameObject;
         btnAgree = transform.Find("AgreeButton").gameObject;
@@ -41,7 +41,7 @@ public class PvpFriendCell : MonoBehaviour
         Global.setHead(spriteHead, info.clothID, info.sex);
         Global.setClass(labelClass, (int)info.gradeNo, (int)info.classNo);
         labelName.text = info.name;
-        Global.setHead(spriteTitle, info.pvpScore, info.sex);
+        Global.setTitle(labelTitle, (int)info.pvpScore);
         btnDetail.gameObject.SetActive(type == 1);
         btnAdd.gameObject.SetActive(type == 2);
         btnAgree.gameObject.SetActive(type == 3);

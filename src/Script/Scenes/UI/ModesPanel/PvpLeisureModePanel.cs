@@ -120,7 +120,12 @@ public class PvpLeisureModePanel : MonoBehaviour
         for (int i = 0; i < Global.userData.passBooks.Count; i++)
         {
             var data = DataManager.instance.getBookData((int)Global.userData.passBooks[i]);
-            if (popClassify.value == "全部" || dicBookType[data.type] == popClassify.value)
+            string type;
+            if (data == null)
+            {
+                continue;
+            }
+            if (popClassify.value == "全部" || dicBookType.TryGetValue(data.type, out type) && type == popClassify.value)
             {
                 popBooks.Add(data);
             }

@@ -57,6 +57,7 @@ public class ByteArray
     //插入
     public void insert(UInt16 v, int p)
     {
+        v = (ushort)IPAddress.HostToNetworkOrder((Int16)v);
         Byte[] buf = BitConverter.GetBytes(v);
         writeBytes.InsertRange(p, buf);
     }
