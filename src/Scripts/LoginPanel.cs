@@ -590,7 +590,7 @@ public class LoginPanel : MonoBehaviour {
             GameManager.instance.connectServer(() =>
             {
                 var request = new BookMsg.ReqRegMac();
-                request.schoolID = uint.Parse(inputStudentID.value);
+                uint.TryParse(inputStudentID.value, out request.schoolID);
                 request.mac = Global.mac; 
                 if (regMac != Global.mac)
                 {

@@ -109,6 +109,7 @@ public class AnswerPanel : MonoBehaviour {
 		
 		initGame();
 		nodeItem.SetActive(true);
+		wallet.SetActive(true);
 		items[0].setItem(DataManager.instance.getItemData(1), useItem);
 		items[1].setItem(DataManager.instance.getItemData(2), useItem);
 

@@ -126,19 +126,19 @@ public class BagPanel : MonoBehaviour {
 		int index = 0;
 		if (tab == 1) {
 			foreach (ItemData item in Global.userData.bag) {
-				if (item.type == 0) {
+				if (item.type == 0 && index < bagCell.Length) {
 					bagCell[index ++].setItem(item, selItem);
 				}
 			}
 		} else if (tab == 2) {
 			foreach (ItemData item in Global.userData.bag) {
-				if (item.type == 1) {
+				if (item.type == 1 && index < bagCell.Length) {
 					bagCell[index ++].setItem(item, selItem);
 				}
 			}
 		} else if (tab == 3) {
 			foreach (ItemData item in Global.userData.bag) {
-				if (item.type == 2) {
+				if (item.type == 2 && index < bagCell.Length) {
 					bagCell[index ++].setItem(item, selItem);
 				}
 			}

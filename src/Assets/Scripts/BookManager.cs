@@ -29,6 +29,10 @@ public class BookManager : MonoBehaviour
     public void downloadBooks(List<int> ids, VoidDelegate onFinish)
     {
         int left = ids.Count;
+        if (left == 0)
+        {
+            onFinish();
+        }
         foreach (int id in ids)
         {
             downloadBook(id, () =>

@@ -42,15 +42,15 @@ public class MonoBehaviour : Behaviour
 
     public Coroutine StartCoroutine(IEnumerator routine) { return Begin(routine, null); }
 
-    public Coroutine StartCoroutine(string methodName)
+    public Coroutine StartCoroutine(string methodName, object value = null)
     {
-        System.Reflection.MethodInfo m = Scene.Method(GetType(), methodName, 0);
+        System.Reflection.MethodInfo m = Scene.Method(GetType(), methodName, value == null ? 0 : 1);
         if (m == null)
         {
             Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
             return null;
         }
-        return Begin((IEnumerator)m.Invoke(this, null), methodName);
+        return Begin((IEnumerator)m.Invoke(this, value == null ? null : new[] { value }), methodName);
     }
 
     Coroutine Begin(IEnumerator routine, string methodName)

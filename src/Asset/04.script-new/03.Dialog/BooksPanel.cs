@@ -404,7 +404,7 @@ public class BooksPanel : MonoBehaviour
             labelDesc.text = "　　" + bd.desc;
             labelCollect.text = selBook.collect == 1 ? "取消收藏" : "收藏";
             boxDesc.center = new Vector3(450, -labelDesc.localSize.y / 2, 0);
-            boxDesc.size = new Vector3(900, labelDesc.localSize.y / 2, 1);
+            boxDesc.size = new Vector3(900, labelDesc.localSize.y, 1);
             textureCover.width = 186;
             textureCover.height = 186 * tx.height / tx.width;
         }

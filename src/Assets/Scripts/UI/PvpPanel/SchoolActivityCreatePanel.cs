@@ -268,6 +268,7 @@ public class SchoolActivityCreatePanel : MonoBehaviour
 		}
 
 		refreshBook();
+		cancelSelBook();
 	}
 
 	//请求创建学校活动

@@ -113,6 +113,6 @@ public class SchoolActivityPanel : MonoBehaviour
 		}
 
 		labelScore.text = blueScore + ":" + redScore;
-		sliderMatch.value = ( blueScore + redScore ) * 0.1f / Global.schoolActivityData.listMatch.Count;
+		sliderMatch.value = Global.schoolActivityData.listMatch.Count == 0 ? 0 : ( blueScore + redScore ) * 0.1f / Global.schoolActivityData.listMatch.Count;
 	}
 }

@@ -306,7 +306,7 @@ public class PvpMainPanel : MonoBehaviour
         {
             labelBrainPoint.text = Global.formatTime((int)rec.recoverTime);
             StopCoroutine("brainPointTimer");
-            StartCoroutine(brainPointTimer((int)rec.recoverTime));
+            StartCoroutine("brainPointTimer", (int)rec.recoverTime);
         }
     }
 

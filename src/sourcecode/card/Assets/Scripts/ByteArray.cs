@@ -231,7 +231,7 @@ public class ByteArray
 
     public void read(ref string str)
     {
-        Int16 len = 0;
+        UInt16 len = 0;
         read(ref len);
 
         str = Encoding.UTF8.GetString(readBytes, readPos, len);
