@@ -62,6 +62,10 @@ public class PvpFacePanel : MonoBehaviour
             for (int n = 0; n < Global.userData.passBooks.Count; n++)
             {
                 BookData bookData = DataManager.instance.getBookData((int)Global.userData.passBooks[n]);
+                if (bookData == null)
+                {
+                    continue;
+                }
                 books.Add(bookData);
             }
             refreshBook();
@@ -187,6 +191,10 @@ public class PvpFacePanel : MonoBehaviour
         for (int n = 0; n < Global.userData.passBooks.Count; n++)
         {
             BookData book = DataManager.instance.getBookData((int)Global.userData.passBooks[n]);
+            if (book == null)
+            {
+                continue;
+            }
             if (popClassify.value == "全    部" ||
                 (popClassify.value == "童    话" && book.type == 1) ||
                 (popClassify.value == "寓    言" && book.type == 2) ||
@@ -208,6 +216,10 @@ public class PvpFacePanel : MonoBehaviour
         for (int n = 0; n < Global.userData.passBooks.Count; n++)
         {
             BookData book = DataManager.instance.getBookData((int)Global.userData.passBooks[n]);
+            if (book == null)
+            {
+                continue;
+            }
             if (inputSearch.value.Length == 0 || book.bookName.Contains(inputSearch.value))
             {
                 books.Add(book);

@@ -208,6 +208,10 @@ public class SchoolActivityCreatePanel : MonoBehaviour
 		for( int i = 0; i < Global.userData.passBooks.Count; i++ )
 		{
 			BookData book = DataManager.instance.getBookData( (int)Global.userData.passBooks[i] );
+			if( book == null )
+			{
+				continue;
+			}
 			
 			//按照分类过滤
 			if( ( popClassify.value == "全    部" ) ||
@@ -234,6 +238,10 @@ public class SchoolActivityCreatePanel : MonoBehaviour
 		for( int i = 0; i < Global.userData.passBooks.Count; i++ )
 		{
 			BookData book = DataManager.instance.getBookData( (int)Global.userData.passBooks[i] );
+			if( book == null )
+			{
+				continue;
+			}
 			
 			if( ( inputSearch.value.Length == 0 ) || ( book.bookName.Contains( inputSearch.value ) ) )
 			{
