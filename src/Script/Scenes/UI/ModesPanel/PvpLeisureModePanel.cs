@@ -120,11 +120,11 @@ public class PvpLeisureModePanel : MonoBehaviour
         for (int i = 0; i < Global.userData.passBooks.Count; i++)
         {
             var data = DataManager.instance.getBookData((int)Global.userData.passBooks[i]);
-            string type;
             if (data == null)
             {
                 continue;
             }
+            string type;
             if (popClassify.value == "全部" || dicBookType.TryGetValue(data.type, out type) && type == popClassify.value)
             {
                 popBooks.Add(data);
