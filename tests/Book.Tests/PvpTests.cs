@@ -104,7 +104,7 @@ namespace Book.Tests
         void Reply(int n, bool right)
         {
             Until(() => Game.Active(Match + "Question") && !Game.Active(Match + "Mask") && Asked()?.questionIndex == n, "no question " + n);
-            QuestionData q = DataManager.instance.getQuestionData((int)Global.roomData.bookID, (int)Asked().nextQuestoinID);
+            QuestionData q = DataManager.instance.getQuestionData((int)Global.roomData.bookID, (int)Asked().nextQuestionID);
             string Q = Match + "Question/", word = q.answer[Math.Max(q.rightAnswer, 1) - 1];
             string[][] pairs = q.answer.Select(a => a.Split(">>")).ToArray();
             string[] cells = Enumerable.Range(0, 10).Select(i => Q + "Crossword/wordCell/W" + i).ToArray();

@@ -265,7 +265,7 @@ public class AnswerPanel : MonoBehaviour {
 			} else {
 				CharacterManager.instance.play(CharacterManager.AnimationType.AnswerRight);
 			}
-			SoundManager.instance.playerSe(SoundManager.SoundEffect.AnswerRight);
+			SoundManager.instance.playSe(SoundManager.SoundEffect.AnswerRight);
 			
 			//连胜统计
 			combo ++;
@@ -285,8 +285,8 @@ public class AnswerPanel : MonoBehaviour {
 			combo = 0;
 			addTime(-5);
 			
-			CharacterManager.instance.play(CharacterManager.AnimationType.AnserWrong);
-			SoundManager.instance.playerSe(SoundManager.SoundEffect.AnswerWrong);
+			CharacterManager.instance.play(CharacterManager.AnimationType.AnswerWrong);
+			SoundManager.instance.playSe(SoundManager.SoundEffect.AnswerWrong);
 			EffectManager.instance.playEffect(EffectManager.EffectType.AnswerWrong);
 
 			mask.SetActive(true);
@@ -388,7 +388,7 @@ public class AnswerPanel : MonoBehaviour {
 	}
 
 	//加一金币
-	private void addGole() {
+	private void addGold() {
 		GameObject go;
 		if (curQuestion.type == 1) {
 			go = crossword.gameObject;
@@ -499,7 +499,7 @@ public class AnswerPanel : MonoBehaviour {
 	}
 	
 	//重来
-	public void restar() {
+	public void restart() {
 		//发送请求
 		ReqAnswerBegin req = new ReqAnswerBegin();
 		req.userID = (uint)Global.userData.userID;

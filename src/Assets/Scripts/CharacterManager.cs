@@ -10,7 +10,7 @@ public class CharacterManager : MonoBehaviour
     {
         Idle,
         AnswerRight,
-        AnserWrong,
+        AnswerWrong,
         Win,
     }
 

@@ -79,7 +79,7 @@ public class Crossword : MonoBehaviour
 		}
 		foreach (int i in free)
 		{
-			words[i] = DataManager.instance.getRandormWord();
+			words[i] = DataManager.instance.getRandomWord();
 		}
 
 		for (int i = 0; i < wordCell.Length; i++)

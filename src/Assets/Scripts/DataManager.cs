@@ -46,7 +46,7 @@ public class DataManager : MonoBehaviour {
         return null;
     }
 	
-    public char getRandormWord() {
+    public char getRandomWord() {
         if (wordData.Count == 0) {
             _loadWord();
         }

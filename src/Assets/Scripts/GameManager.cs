@@ -218,7 +218,7 @@ public class GameManager : MonoBehaviour
         //家用机器记住了账号：自动登录
         if (Global.isPrivateDevice() && PlayerPrefs.HasKey("account"))
         {
-            connectServer(LoginPanel.instance.autoLoginByAccout);
+            connectServer(LoginPanel.instance.autoLoginByAccount);
         }
     }
 

@@ -3,7 +3,7 @@ using System.Text;
 
 public class HttpManager
 {
-    public static HttpManager instatce = new HttpManager();
+    public static HttpManager instance = new HttpManager();
 
     /// <summary>
     /// UTF-8 文本的 MD5，32 位小写十六进制

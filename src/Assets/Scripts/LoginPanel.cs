@@ -43,7 +43,7 @@ public class LoginPanel : MonoBehaviour {
     public string platform = "android";
 
     private bool bFace=false;
-    private string loginAccout = string.Empty;
+    private string loginAccount = string.Empty;
     private string qrCode = string.Empty;
     private VoidDelegate onLogin;
     private VoidDelegate onLogout;
@@ -66,7 +66,7 @@ public class LoginPanel : MonoBehaviour {
 	void Start () {
         UIEventListener.Get(btnLogin).onClick = (go) => { clkLogin(); };
         UIEventListener.Get(duplicateMask).onClick = (go) => { duplicateWindow.SetActive(false); };
-        UIEventListener.Get(inputStudentID.gameObject).onClick = (go) => { clkInputAccout(); };
+        UIEventListener.Get(inputStudentID.gameObject).onClick = (go) => { clkInputAccount(); };
         inputPassword.keyboardType = UIInput.KeyboardType.ASCIICapable;
         inputPassword.validation = UIInput.Validation.Username;
         UIEventListener.Get(btnFinger).onClick = (go) => { clkFinger(); };
@@ -216,7 +216,7 @@ public class LoginPanel : MonoBehaviour {
             onLogin = () =>
             {
                 PlayerPrefs.SetString("account", inputStudentID.value);
-                PlayerPrefs.SetString("password", HttpManager.instatce.makeMD5(Global.userData.userID + "@jalvoto@" + inputPassword.value.ToLower()));
+                PlayerPrefs.SetString("password", HttpManager.instance.makeMD5(Global.userData.userID + "@jalvoto@" + inputPassword.value.ToLower()));
             };
         }
 
@@ -248,7 +248,7 @@ public class LoginPanel : MonoBehaviour {
         var request = new BookMsg.ReqLogin();
         request.action = (byte)way;
         request.code = account; 
-        request.pwd = HttpManager.instatce.makeMD5(userID + "@jalvoto@" + inputPassword.value.ToLower());
+        request.pwd = HttpManager.instance.makeMD5(userID + "@jalvoto@" + inputPassword.value.ToLower());
         request.schoolID = (uint)Global.schoolID;
         request.platform = platform;
         request.machineCode = Global.mac;
@@ -262,7 +262,7 @@ public class LoginPanel : MonoBehaviour {
         {
             case LoginWay.Pinyin:
             case LoginWay.Account:
-                autoLoginByAccout();
+                autoLoginByAccount();
                 break;
             case LoginWay.Qrcode:
                 autoLoginByQrCode();
@@ -270,7 +270,7 @@ public class LoginPanel : MonoBehaviour {
         }
     }
 
-    public void autoLoginByAccout()
+    public void autoLoginByAccount()
     {
         string account = PlayerPrefs.GetString("account");
         inputStudentID.value = account;
@@ -501,7 +501,7 @@ public class LoginPanel : MonoBehaviour {
                         onLogin = () =>
                         {
                             PlayerPrefs.SetString("account", pinyin.account);
-                            PlayerPrefs.SetString("password", HttpManager.instatce.makeMD5(pinyin.userID.ToString() + "@jalvoto@" + inputPassword.value.ToLower()));
+                            PlayerPrefs.SetString("password", HttpManager.instance.makeMD5(pinyin.userID.ToString() + "@jalvoto@" + inputPassword.value.ToLower()));
                         };
                     }
                     
@@ -853,7 +853,7 @@ public class LoginPanel : MonoBehaviour {
 /// <summary>
     /// 单击账号框的事件
     /// </summary>
-    void clkInputAccout()
+    void clkInputAccount()
     {
         Keyboard.instance.show(0, inputStudentID.value, onAccountInputFinish);
     }

@@ -358,8 +358,8 @@ public class MainPanel : MonoBehaviour
 
         BookMsg.ReqChangePwd msg = new BookMsg.ReqChangePwd();
         msg.userID = (uint)Global.userData.userID;
-        msg.pwd0 = HttpManager.instatce.makeMD5(Global.userData.userID + "@jalvoto@" + inputOldPwd.value.ToLower());
-        msg.pwd1 = HttpManager.instatce.makeMD5(Global.userData.userID + "@jalvoto@" + inputNewPwd1.value.ToLower());
+        msg.pwd0 = HttpManager.instance.makeMD5(Global.userData.userID + "@jalvoto@" + inputOldPwd.value.ToLower());
+        msg.pwd1 = HttpManager.instance.makeMD5(Global.userData.userID + "@jalvoto@" + inputNewPwd1.value.ToLower());
 
         NetManager.instance.sendMessage(msg, SEVER_TYPE.GAME_SERVER);
     }
@@ -370,7 +370,7 @@ public class MainPanel : MonoBehaviour
         if (msg.result == 1) {
             ConfirmPanel.instance.show("密码修改成功", ConfirmPanel.ConfirmType.Ok);
             if (PlayerPrefs.HasKey("password"))
-                PlayerPrefs.SetString("password", HttpManager.instatce.makeMD5(Global.userData.userID + "@jalvoto@" + inputNewPwd1.value.ToLower()));
+                PlayerPrefs.SetString("password", HttpManager.instance.makeMD5(Global.userData.userID + "@jalvoto@" + inputNewPwd1.value.ToLower()));
         }
 
         else {

@@ -31,7 +31,7 @@ public class ResultPanel : MonoBehaviour
 	{
 		UIEventListener.Get(btnAgain).onClick = delegate(GameObject go)
 		{
-			AnswerPanel.instance.restar();
+			AnswerPanel.instance.restart();
 		};
 		UIEventListener.Get(btnBack).onClick = delegate(GameObject go)
 		{

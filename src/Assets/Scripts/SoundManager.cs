@@ -55,7 +55,7 @@ public class SoundManager : MonoBehaviour
         PlayerPrefs.SetFloat("volumeSE", se);
     }
 
-    public void playerSe(SoundEffect se)
+    public void playSe(SoundEffect se)
     {
         // 没有音频设备
     }

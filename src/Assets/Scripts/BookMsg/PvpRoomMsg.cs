@@ -413,7 +413,7 @@ namespace BookMsg
         public uint punishedID;
         public ushort punishedHP;       // 百分比
         public byte questionIndex;
-        public uint nextQuestoinID;     // 0 = 没有下一题
+        public uint nextQuestionID;     // 0 = 没有下一题
         public byte nextQuestionType;   // 1 普通题 2 特殊题 3 加时题
 
         public RecAnswer()
@@ -433,7 +433,7 @@ namespace BookMsg
             ba.read(ref punishedID);
             ba.read(ref punishedHP);
             ba.read(ref questionIndex);
-            ba.read(ref nextQuestoinID);
+            ba.read(ref nextQuestionID);
             ba.read(ref nextQuestionType);
         }
     }

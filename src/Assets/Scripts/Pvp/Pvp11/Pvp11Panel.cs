@@ -273,7 +273,7 @@ public class Pvp11Panel : MonoBehaviour
 		labelCountdown.gameObject.SetActive(false);
 		labelQuestion.transform.parent.gameObject.SetActive(true);
 		labelHint.gameObject.SetActive(true);
-		var question = DataManager.instance.getQuestionData((int)Global.roomData.bookID, (int)answerInfo.nextQuestoinID);
+		var question = DataManager.instance.getQuestionData((int)Global.roomData.bookID, (int)answerInfo.nextQuestionID);
 		labelQuestion.text = question.question;
 		typewriter.charsPerSecond = question.question.Length < 20 ? 4 : 8;
 		typewriter.ResetToBeginning(question.question);
@@ -306,7 +306,7 @@ public class Pvp11Panel : MonoBehaviour
 					++combo;
 					if (combo >= 3 && combo <= 9)
 						EffectManager.instance.playEffect((EffectManager.EffectType)((int)EffectManager.EffectType.Combo3 + combo - 3));
-					SoundManager.instance.playerSe(SoundManager.SoundEffect.AnswerRight);
+					SoundManager.instance.playSe(SoundManager.SoundEffect.AnswerRight);
 					EffectManager.instance.playEffect(EffectManager.EffectType.PvpRight, playerUI[0].nodeEffect.localPosition, false);
 					CharacterManager.instance.playPvp11(CharacterManager.AnimationType.AnswerRight, CharacterManager.AnimationType.Idle);
 					if (Global.roomData.isWatcher())
@@ -317,9 +317,9 @@ public class Pvp11Panel : MonoBehaviour
 				else
 				{
 					combo = 0;
-					SoundManager.instance.playerSe(SoundManager.SoundEffect.AnswerWrong);
+					SoundManager.instance.playSe(SoundManager.SoundEffect.AnswerWrong);
 					EffectManager.instance.playEffect(EffectManager.EffectType.PvpWrong, playerUI[0].nodeEffect.localPosition, false);
-					CharacterManager.instance.playPvp11(CharacterManager.AnimationType.AnserWrong, CharacterManager.AnimationType.Idle);
+					CharacterManager.instance.playPvp11(CharacterManager.AnimationType.AnswerWrong, CharacterManager.AnimationType.Idle);
 					if (Global.roomData.isWatcher())
 						labelHint.text = Global.roomData.member[playerLeft].name + "抢答失败，损失[f00700]" + info.punishedHP + "[ffffff]点智力值";
 					else
@@ -336,27 +336,27 @@ public class Pvp11Panel : MonoBehaviour
 					CharacterManager.instance.playPvp11(CharacterManager.AnimationType.Idle, CharacterManager.AnimationType.AnswerRight);
 					if (Global.roomData.isWatcher())
 					{
-						SoundManager.instance.playerSe(SoundManager.SoundEffect.AnswerRight);
+						SoundManager.instance.playSe(SoundManager.SoundEffect.AnswerRight);
 						labelHint.text = Global.roomData.member[playerRight].name + "抢答成功，" + Global.roomData.member[playerLeft].name + "损失[f00700]" + info.punishedHP + "[ffffff]点智力值";
 					}
 					else
 					{
-						SoundManager.instance.playerSe(SoundManager.SoundEffect.AnswerWrong);
+						SoundManager.instance.playSe(SoundManager.SoundEffect.AnswerWrong);
 						labelHint.text = "对手抢答成功，你损失[f00700]" + info.punishedHP + "[ffffff]点智力值";
 					}
 				}
 				else
 				{
 					EffectManager.instance.playEffect(EffectManager.EffectType.PvpWrong, playerUI[1].nodeEffect.localPosition, false);
-					CharacterManager.instance.playPvp11(CharacterManager.AnimationType.Idle, CharacterManager.AnimationType.AnserWrong);
+					CharacterManager.instance.playPvp11(CharacterManager.AnimationType.Idle, CharacterManager.AnimationType.AnswerWrong);
 					if (Global.roomData.isWatcher())
 					{
-						SoundManager.instance.playerSe(SoundManager.SoundEffect.AnswerWrong);
+						SoundManager.instance.playSe(SoundManager.SoundEffect.AnswerWrong);
 						labelHint.text = Global.roomData.member[playerRight].name + "抢答失败，损失[f00700]" + info.punishedHP + "[ffffff]点智力值";
 					}
 					else
 					{
-						SoundManager.instance.playerSe(SoundManager.SoundEffect.AnswerRight);
+						SoundManager.instance.playSe(SoundManager.SoundEffect.AnswerRight);
 						labelHint.text = "对手抢答失败，对手损失[f00700]" + info.punishedHP + "[ffffff]点智力值";
 					}
 				}
@@ -392,15 +392,15 @@ public class Pvp11Panel : MonoBehaviour
 
 	void nextQuestion()
 	{
-		if (answerInfo.nextQuestoinID > 0) // 有题目
+		if (answerInfo.nextQuestionID > 0) // 有题目
 		{
 			if (!Global.roomData.isWatcher())
 				showMask(false);
 
 			labelRound.text = answerInfo.questionIndex + "/" + totalQuestion + "题";
 			labelHint.text = string.Empty;
-			var question = DataManager.instance.getQuestionData((int)Global.roomData.bookID, (int)answerInfo.nextQuestoinID);
-			DebugManager.instance.addLog("nextQuestion: " + answerInfo.answerID + " " + answerInfo.questionIndex + " " + answerInfo.right + " " + answerInfo.punishedID + " " + answerInfo.punishedHP + " " + answerInfo.nextQuestoinID + " " + answerInfo.nextQuestionType);
+			var question = DataManager.instance.getQuestionData((int)Global.roomData.bookID, (int)answerInfo.nextQuestionID);
+			DebugManager.instance.addLog("nextQuestion: " + answerInfo.answerID + " " + answerInfo.questionIndex + " " + answerInfo.right + " " + answerInfo.punishedID + " " + answerInfo.punishedHP + " " + answerInfo.nextQuestionID + " " + answerInfo.nextQuestionType);
 			labelQuestion.text = question.question;
 			typewriter.charsPerSecond = question.question.Length < 20 ? 4 : 8;
 			typewriter.ResetToBeginning(question.question);
