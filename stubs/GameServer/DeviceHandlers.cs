@@ -1,4 +1,4 @@
-// A plain stand-in for the real game server: the handlers of the devices (issue 8): machine registration,
+// A plain stand-in for the real game server: the handlers of the devices: machine registration,
 // fingerprint registration and the face images the client uploads by FTP. Faces are read from FaceFolder, the
 // folder the FTP stand-in (stubs/ftp.py) writes "pic/" to; a face is the SHA-256 of the image file.
 using System;

@@ -1,4 +1,4 @@
-// A plain stand-in for the real game server: the handlers of friends, leisure mode and the school activity (issue 10):
+// A plain stand-in for the real game server: the handlers of friends, leisure mode and the school activity:
 // friend list, state, search, applications (pushed to the user applied to) and replies (pushed to the applicant);
 // matches by book and friend challenges, which pair two waiting players into a room of the 1v1 match (PvpHandlers.cs);
 // the school activity's books, its creation and its matches.

@@ -45,7 +45,7 @@ namespace GameServer
             handlers[4002] = faceDetect;
         }
 
-        // ---- issue 4: login and books
+        // ---- login and books
 
         // ReqSchoolByMac -> RecSchoolByMac: the school, class and flags of a registered machine; zeros if unknown
         void schoolByMac(Client c, Reader r)
@@ -255,7 +255,7 @@ namespace GameServer
             send(c, ba);
         }
 
-        // ---- issue 5: chapters, answering, items
+        // ---- chapters, answering, items
 
         // ReqCollectBook -> RecCollectBook: action 1 collect, -1 uncollect
         void collectBook(Client c, Reader r)
@@ -428,7 +428,7 @@ namespace GameServer
             send(c, ba);
         }
 
-        // ---- issue 6: bag, mall, ranks, student info
+        // ---- bag, mall, ranks, student info
 
         // ReqBagInfo -> RecBagInfo
         void bagInfo(Client c, Reader r)
@@ -601,7 +601,7 @@ namespace GameServer
             }
         }
 
-        // ---- issue 7: exams, check-in
+        // ---- exams, check-in
 
         // ReqExam -> RecExam: the running exams of the user's grade
         void examList(Client c, Reader r)

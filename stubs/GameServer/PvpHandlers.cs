@@ -1,4 +1,4 @@
-// A plain stand-in for the real game server: the PVP handlers (issue 9): the hall (passed books, PVP rank and info,
+// A plain stand-in for the real game server: the PVP handlers: the hall (passed books, PVP rank and info,
 // brain points), face-to-face rooms (create, join, watch, quit, disband) and the 1v1 match (ready, answers, the end).
 // Pushes go to the room's members with push(userID, ...). Match time runs in real time (a timer ends the match).
 // A match asks questions drawn from the room's book: ids 1 .. chapters * questions, as its question.xml numbers them.
@@ -469,10 +469,10 @@ namespace GameServer
         // the winner gets gold and PVP score, the loser loses PVP score; equal HP is a draw
         void matchOver(Room room, byte type)
         {
-            int owner = room.hp[room.owner], participant = room.hp[room.participant];
-            bool draw = owner == participant;
-            User winner = state.user(owner >= participant ? room.owner : room.participant);
-            User loser = state.user(owner >= participant ? room.participant : room.owner);
+            int ownerHP = room.hp[room.owner], participantHP = room.hp[room.participant];
+            bool draw = ownerHP == participantHP;
+            User winner = state.user(ownerHP >= participantHP ? room.owner : room.participant);
+            User loser = state.user(ownerHP >= participantHP ? room.participant : room.owner);
             if (!draw)
             {
                 winner.gold += WinGold;

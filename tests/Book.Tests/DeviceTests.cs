@@ -13,8 +13,8 @@ using ZXing.Common;
 
 namespace Book.Tests
 {
-    // J4 QR login, J5 face, J6 fingerprint, J7 machine registration and console words, J8 auto-login, J9 notices and
-    // limits, J24 whack-a-mole; the rules: an invalid QR code, a face with no account, a refused day. Device inputs are
+    // QR login, face, fingerprint, machine registration and console words, auto-login, notices and
+    // limits, whack-a-mole; the rules: an invalid QR code, a face with no account, a refused day. Device inputs are
     // the stand-in's settings (BOOK_camera, BOOK_finger, BOOK_mac...), which the game reads at its start, so these
     // tests start the game again with them, and once more without them afterwards. Users of seed.json only these
     // tests use: 202411xx (class 6-4); machine 00:11:22:33:44:77 (a school machine with a camera).
@@ -102,7 +102,7 @@ namespace Book.Tests
         }
 
         [Fact]
-        public void J4_QrCodeOfTheCameraLogsIn()
+        public void QrCodeOfTheCameraLogsIn()
         {
             Start(SchoolMachine, "camera=" + Image("qr20241101"));
             Click(Game.Login + "btnQrcode");
@@ -121,7 +121,7 @@ namespace Book.Tests
         }
 
         [Fact]
-        public void J5_FaceRegisteredOnTheMainPanelIsRecognisedOnTheLoginPanel()
+        public void FaceRegisteredOnTheMainPanelIsRecognisedOnTheLoginPanel()
         {
             Start(SchoolMachine, "camera=" + Image("face1102", 1102));
             game.LogIn("20241102", "110202");
@@ -146,7 +146,7 @@ namespace Book.Tests
         }
 
         [Fact]
-        public void J6_FingerprintLogsInAndAUserWithoutOneRecordsIt()
+        public void FingerprintLogsInAndAUserWithoutOneRecordsIt()
         {
             Start(SchoolMachine, "finger=FINGER-1103");
             Click(Game.Login + "btnFinger");
@@ -165,7 +165,7 @@ namespace Book.Tests
         }
 
         [Fact]
-        public void J7_SchoolIdAndTheWordRegisterTheMachine()
+        public void SchoolIdAndTheWordRegisterTheMachine()
         {
             Start("mac=00:11:22:33:44:88");
             Assert.True(Global.isPrivateDevice());
@@ -178,7 +178,7 @@ namespace Book.Tests
         }
 
         [Fact]
-        public void J7_ConsoleWordsAndTheBackdoorConsole()
+        public void ConsoleWordsAndTheBackdoorConsole()
         {
             Word("sxlmlogon");
             Assert.Contains("school 0 by mac", Game.Text("UI Root/Anchor/DebugManager/Window/Log"));
@@ -223,7 +223,7 @@ namespace Book.Tests
         }
 
         [Fact]
-        public void J8_PrivateDeviceLogsInByItselfAtTheNextStartAndAfterTheConnectionDrops()
+        public void PrivateDeviceLogsInByItselfAtTheNextStartAndAfterTheConnectionDrops()
         {
             game.LogIn("20241105", "110505");
             Assert.Equal("20241105", PlayerPrefs.GetString("account"));
@@ -243,7 +243,7 @@ namespace Book.Tests
         }
 
         [Fact]
-        public void J8_ANewPasswordIsTheOneRememberedForTheNextStart()
+        public void ANewPasswordIsTheOneRememberedForTheNextStart()
         {
             game.LogIn("20241110", "111010");
             game.ChangePassword("111010", "101011", "101011", "密码修改成功");
@@ -252,7 +252,7 @@ namespace Book.Tests
         }
 
         [Fact]
-        public void J9_LoginNoticesShowOnceAndScrollOneAfterAnother()
+        public void LoginNoticesShowOnceAndScrollOneAfterAnother()
         {
             game.LogIn("20241109", "110909");
             GameObject notice = AnnouncePanel.instance.goLoginAnnounce;
@@ -268,7 +268,7 @@ namespace Book.Tests
         }
 
         [Fact]
-        public void J9_TheDaysTimeRunsOutAndLogsOut()
+        public void TheDaysTimeRunsOutAndLogsOut()
         {
             game.LogIn("20241106", "110606");
             game.Confirmed(Tired);
@@ -286,7 +286,7 @@ namespace Book.Tests
         }
 
         [Fact]
-        public void J9_SchoolDeviceBlacksOutAfterThirtySecondsAndLogsOutThirtyLater()
+        public void SchoolDeviceBlacksOutAfterThirtySecondsAndLogsOutThirtyLater()
         {
             string black = "UI Root/Anchor/BlackPanel/Window";
             Global.schoolID = 1;   // a machine registered to the school (back to 0 in Dispose)
@@ -300,7 +300,7 @@ namespace Book.Tests
         }
 
         [Fact]
-        public void J24_WhackAMoleCountsTheMiceHit()
+        public void WhackAMoleCountsTheMiceHit()
         {
             BeatMouse beat = new GameObject("BeatMouse").AddComponent<BeatMouse>();   // the scene the example makes
             for (int i = 0; i < 3; i++)

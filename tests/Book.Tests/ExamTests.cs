@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Book.Tests
 {
-    // J16 exam, J17 check-in; the rules: no exam for a grade without one, one check-in a day.
+    // exam, check-in; the rules: no exam for a grade without one, one check-in a day.
     // Users of seed.json only these tests use: 20247001 (grade 3, the exam), 20247002 and 20247003 (grade 4, none).
     [Collection("game")]
     public class ExamTests

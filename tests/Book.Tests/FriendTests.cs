@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Book.Tests
 {
-    // J21 friends, J22 leisure mode, J23 the school activity; the rules: an empty search, a refused activity. The game
+    // friends, leisure mode, the school activity; the rules: an empty search, a refused activity. The game
     // plays one side, raw protocol clients (PvpPlayer) the others. Users of seed.json only these tests use, grade 1, by
     // PVP score 姜活动 20249506 (creates an activity), 戚重复 20249507 (creates two), 严交友 20249501 (asks for a friend),
     // 华申请 20249502, 金来访 20249503, then 魏休闲 20249504 (both books passed) and 陶对战 20249505, friends.

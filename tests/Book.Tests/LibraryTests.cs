@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Book.Tests
 {
-    // J10 library, J11 chapters, J12 answering a chapter; the rules: the question draw, a wrong line-match, the timer
+    // library, chapters, answering a chapter; the rules: the question draw, a wrong line-match, the timer
     // ending the round, a locked chapter. Users of seed.json only these tests use: 20248001..20248007 (class 5-2).
     [Collection("game")]
     public class LibraryTests

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Book.Tests
 {
-    // J1 start, J2 log in, J3 log out, password and volumes.
+    // start, log in, log out, password and volumes.
     [Collection("game")]
     public class LoginTests
     {

@@ -21,7 +21,7 @@ namespace Book.Tests
         public PvpPlayer(uint userID, string account, string password)
         {
             this.userID = userID;
-            Send(new ReqLogin { action = 1, code = account, pwd = HttpManager.instance.makeMD5(userID + "@jalvoto@" + password) });
+            Send(new ReqLogin { action = (byte)LoginPanel.LoginWay.Account, code = account, pwd = HttpManager.instance.makeMD5(userID + "@jalvoto@" + password) });
             Assert.True(SpinWait.SpinUntil(() => Count(22000) > 0, 5000) && Last<RecLogin>(22000).result == 1, "no login " + account);
         }
 

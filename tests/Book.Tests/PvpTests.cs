@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Book.Tests
 {
-    // J18 PVP hall, J19 face-to-face rooms, J20 the 1v1 match; the rules: join errors, start only with a participant,
+    // PVP hall, face-to-face rooms, the 1v1 match; the rules: join errors, start only with a participant,
     // the first answer deciding a question, a draw. The game plays one side, raw protocol clients
     // (PvpPlayer) the others. Users of seed.json only these tests use, grade 2: 20249001 and 20249002 (both books
     // passed), 20249003 (小王子 passed; only watches, so keeps all brain points), 20249004 (no book passed), 20249005.

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Book.Tests
 {
-    // J13 bag, J14 mall, J15 ranks, a classmate's info and the account page; the rules: the mall's limit and title
+    // bag, mall, ranks, a classmate's info and the account page; the rules: the mall's limit and title
     // checks, rank paging. Users of seed.json only these tests use: 20246001 (bag, ranks, account), 20246002 (mall);
     // 2024601x are plain classmates, so that class 3-2 and grade 3 rank over more than one page.
     [Collection("game")]
