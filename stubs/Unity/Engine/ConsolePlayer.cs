@@ -8,7 +8,7 @@
 //   show [PATH]         the active objects under PATH (or all roots), two spaces of indent per depth:
 //                       "name" or "name: <NGUI description>"
 //   quit
-// PATH is a full path from a root, e.g. "UI Root/Anchor/LoginPanel/btnLogin"; names may hold spaces. A part
+// PATH is a full path from a root, e.g. "UI Root/Anchor/LoginPanel/Window/btnLogin"; names may hold spaces. A part
 // "name#N" picks the Nth active object of that name among its siblings (cells cloned from one prefab share
 // a name), e.g. "UI Root/Anchor/LoginPanel/Window/gridName/prefabName(Clone)#2"; a plain name, the first. For
 // type and select, PATH is the longest run of leading words that names an existing object; the rest of the
