@@ -270,7 +270,7 @@ public class AnswerPanel : MonoBehaviour {
 			//连胜统计
 			combo ++;
 			if (combo >= 3 && combo <= 9) {
-				EffectManager.instance.playEffect((EffectManager.EffectType)(EffectManager.EffectType.Combo3 + (combo - 3)));
+				EffectManager.instance.playEffect(EffectManager.EffectType.Combo3 + (combo - 3));
 			} else {
 				EffectManager.instance.playEffect(EffectManager.EffectType.AnswerRight, new Vector3(5, -1, 0), false);
 			}

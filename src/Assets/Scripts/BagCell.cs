@@ -27,7 +27,7 @@ public class BagCell : MonoBehaviour {
 			icon.gameObject.SetActive(true);
 			count.gameObject.SetActive(showCount);
 			itemData = data;
-			icon.spriteName = itemData.icon + string.Empty;
+			icon.spriteName = itemData.icon;
 			count.text = itemData.count + string.Empty;
 		}
 	}

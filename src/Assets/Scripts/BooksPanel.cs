@@ -277,10 +277,10 @@ public class BooksPanel : MonoBehaviour
         }
     }
 
-    private void refresh(bool f = true)
+    private void refresh(bool doFilter = true)
     {
         Resources.UnloadUnusedAssets();
-        if (f)
+        if (doFilter)
         {
             filter();
         }

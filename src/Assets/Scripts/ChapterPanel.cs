@@ -189,7 +189,7 @@ public class ChapterPanel : MonoBehaviour
         {
             index--;
             ChapterData cd = bookData.chapterData[index - 1];
-            if (cd.isLock == false && cd.cd == 0)
+            if (!cd.isLock && cd.cd == 0)
             {
                 enterGame(cd);
                 return;

@@ -95,7 +95,7 @@ public class CheckinPanel : MonoBehaviour
 			if (info.awardType == AWARD_ITEM)
 			{
 				ItemData item = DataManager.instance.getItemData((int)info.itemID);
-				icon.spriteName = item.icon + string.Empty;
+				icon.spriteName = item.icon;
 				num.text = item.name;
 			}
 			else

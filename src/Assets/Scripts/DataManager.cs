@@ -153,7 +153,7 @@ public class DataManager : MonoBehaviour {
             data.questionID = int.Parse(node.SelectSingleNode("id").InnerText);
             data.classify = int.Parse(node.SelectSingleNode("isexp").InnerText);
             data.type = int.Parse(node.SelectSingleNode("type").InnerText);
-            data.isNeedOrder = node.SelectSingleNode("isneedorder").InnerText == "1" ? true : false;
+            data.isNeedOrder = node.SelectSingleNode("isneedorder").InnerText == "1";
             data.question = node.SelectSingleNode("question").InnerText;
             if (node.SelectSingleNode("rightanswer").InnerText.Length > 0) {
                 data.rightAnswer = int.Parse(node.SelectSingleNode("rightanswer").InnerText);
@@ -167,7 +167,7 @@ public class DataManager : MonoBehaviour {
                 data.answerPage = int.Parse(node.SelectSingleNode("page").InnerText);
             }
             if (node.SelectSingleNode("exponly").InnerText.Length > 0) {
-                data.isExpOnly = node.SelectSingleNode("exponly").InnerText == "1" ? true : false;
+                data.isExpOnly = node.SelectSingleNode("exponly").InnerText == "1";
             }
 
             list.Add(data);
@@ -259,8 +259,7 @@ public class DataManager : MonoBehaviour {
 
         XmlNodeList nodeList = xmlns.SelectNodes("table");
         foreach (XmlNode node in nodeList) {
-            String _tex = node.InnerText;
-            wordData.Add(_tex.ToCharArray()[0]);
+            wordData.Add(node.InnerText.ToCharArray()[0]);
         }
     }
 }

@@ -66,26 +66,26 @@ public class EffectManager : MonoBehaviour {
 
         switch (type) {
             case EffectType.AnswerRight:
-                effect = (GameObject)Instantiate(prefabAnswerRight);
+                effect = Instantiate(prefabAnswerRight);
                 effect.transform.parent = gameObject.transform;
                 break;
             case EffectType.AnswerWrong:
-                effect = (GameObject)Instantiate(prefabAnswerWrong);
+                effect = Instantiate(prefabAnswerWrong);
                 effect.transform.parent = gameObject.transform;
                 break;
             case EffectType.Fireworks:
                 effect = NGUITools.AddChild(gameObject, prefabFireworks);
                 break;
             case EffectType.Rank1:
-                effect = (GameObject)Instantiate(prefabRank1);
+                effect = Instantiate(prefabRank1);
                 effect.transform.parent = gameObject.transform;
                 break;
             case EffectType.Rank2:
-                effect = (GameObject)Instantiate(prefabRank2);
+                effect = Instantiate(prefabRank2);
                 effect.transform.parent = gameObject.transform;
                 break;
             case EffectType.Rank3:
-                effect = (GameObject)Instantiate(prefabRank3);
+                effect = Instantiate(prefabRank3);
                 effect.transform.parent = gameObject.transform;
                 break;
             case EffectType.Gold:

@@ -29,7 +29,7 @@ public class ItemCell : MonoBehaviour
 		itemData = data;
 		onClk = clkItem;
 		disabled = false;
-		_icon.spriteName = itemData.icon + string.Empty;
+		_icon.spriteName = itemData.icon;
 		_icon.color = Color.white;
 		_collider.enabled = true;
 		refresh();

@@ -330,7 +330,7 @@ public class LoginPanel : MonoBehaviour {
             Global.gameData.lastChapterID = (int)response.lastChapterID;
             Global.userData.checkinDay = response.checkinDay;
             Global.userData.checkinCount = (int)response.checkinCount;
-            Global.userData.fingerFlag = response.fingerFlag == 1 ? true : false;
+            Global.userData.fingerFlag = response.fingerFlag == 1;
             Global.specialflag = response.specialFlag;
             if (Global.specialflag!=0)
             {
@@ -675,7 +675,7 @@ public class LoginPanel : MonoBehaviour {
 
         else if (txt == "sxlmcleancache")
         {
-            bool ret = Caching.ClearCache();
+            Caching.ClearCache();
             
             return true;
         }
@@ -796,28 +796,28 @@ public class LoginPanel : MonoBehaviour {
     {
         loginWay = LoginWay.Face;
 
-        var resposne = new BookMsg.RecFaceDetectLogin(data);
-        DebugManager.instance.addLog("RecFaceDetectLogin " + resposne.result + " " + resposne.listFaceDetect.Count);
+        var response = new BookMsg.RecFaceDetectLogin(data);
+        DebugManager.instance.addLog("RecFaceDetectLogin " + response.result + " " + response.listFaceDetect.Count);
         GameManager.instance.disconnectServer();
-        DebugManager.instance.addLog("当前的账号数量是: " + resposne.listFaceDetect.Count);
+        DebugManager.instance.addLog("当前的账号数量是: " + response.listFaceDetect.Count);
 
-        if (resposne.result != 0)
+        if (response.result != 0)
         {
             ConfirmPanel.instance.show("未识别到有效图像，是否重试？", 2,()=> { bFace = true; reqLoginByFaceDetect(); });
             return;
         }
 
-        if (resposne.listFaceDetect.Count <= 0)
+        if (response.listFaceDetect.Count <= 0)
         {
             ConfirmPanel.instance.show("该图像未绑定有效账号，是否重试？", 2,()=> { bFace = true; reqLoginByFaceDetect(); });
             return;
 
         }
-        else if (resposne.listFaceDetect.Count == 1)
+        else if (response.listFaceDetect.Count == 1)
         {
-            DebugManager.instance.addLog("face login " + resposne.listFaceDetect[0].account + " " + resposne.listFaceDetect[0].userID);
+            DebugManager.instance.addLog("face login " + response.listFaceDetect[0].account + " " + response.listFaceDetect[0].userID);
 
-            inputStudentID.value = resposne.listFaceDetect[0].account;
+            inputStudentID.value = response.listFaceDetect[0].account;
             ConfirmPanel.instance.show("人脸识别成功，请输入密码", 1);
         }
         else
@@ -828,7 +828,7 @@ public class LoginPanel : MonoBehaviour {
                 GameObject.Destroy(c.gameObject);
             }
 
-            foreach (BookMsg.FaceDetectInfo face in resposne.listFaceDetect)
+            foreach (BookMsg.FaceDetectInfo face in response.listFaceDetect)
             {
                 string encodedUserID = face.account.Substring(0, face.account.Length - 6) + "******";
                 GameObject go = NGUITools.AddChild(gridName.gameObject, prefabName);

@@ -469,8 +469,8 @@ public class MainPanel : MonoBehaviour
             Stream uploadStream = ftpReq.GetRequestStream();
             uploadStream.Write(bytes, 0, bytes.Length);
             uploadStream.Close();
-            FtpWebResponse respon = (FtpWebResponse)ftpReq.GetResponse();
-            respon.Close();
+            FtpWebResponse ftpResp = (FtpWebResponse)ftpReq.GetResponse();
+            ftpResp.Close();
             DebugManager.instance.addLog("upload file " + Global.userData.userID+".jpg"
                 + " time:" + Time.realtimeSinceStartup);
             BookMsg.ReqFaceLivenessLogin msg = new BookMsg.ReqFaceLivenessLogin();

@@ -60,7 +60,7 @@ public class Mouse : MonoBehaviour {
 		go.transform.parent = transform.parent;
 		go.transform.localPosition = new Vector3 (1.5f, 1.5f, 0);
 		go.transform.localScale = new Vector3 (0.5f, 0.5f, 1);
-		iTween.RotateTo (go.gameObject, iTween.Hash ("z", 10, "time", 0.2f, "looptype", "pingPong", "islocal", true));
+		iTween.RotateTo (go, iTween.Hash ("z", 10, "time", 0.2f, "looptype", "pingPong", "islocal", true));
 		go = Instantiate (prefabHit) as GameObject;
 		go.transform.parent = transform.parent;
 		go.transform.localPosition = new Vector3(0, 1.5f, 0);

@@ -38,7 +38,7 @@ namespace BookMsg
         protected void packHeader(ByteArray ba)
         {
             ba.write((UInt32)0);
-            ba.write((UInt32)VERSION);
+            ba.write(VERSION);
             ba.write(CRC64.DEFAULT_CHECK_CODE);
             ba.write(protocol_id);
         }

@@ -44,9 +44,9 @@ namespace BookMsg
                 ba.read(ref info.beginTime);
                 ba.read(ref info.endTime);
                 ba.read(ref info.leftTime);
-                UInt16 len1 = 0;
-                ba.read(ref len1);
-                for (UInt16 i = 0; i < len1; i++)
+                UInt16 bookCount = 0;
+                ba.read(ref bookCount);
+                for (UInt16 i = 0; i < bookCount; i++)
                 {
                     UInt32 id = 0;
                     ba.read(ref id);

@@ -25,7 +25,7 @@ namespace Crc64
 			
 			for(int i = 0; i < data.Length; i++) {
 				uint quotient = (uint)((remainder >> 56) ^ data[i]) & 0xff;                
-				remainder = (ulong)(s_CRC64Table[quotient] ^ (remainder << 8));
+				remainder = s_CRC64Table[quotient] ^ (remainder << 8);
 			}
 			
 			return remainder ^ ulong.MaxValue;

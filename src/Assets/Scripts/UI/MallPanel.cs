@@ -208,9 +208,9 @@ public class MallPanel : MonoBehaviour {
 		selItem(mallCell[0]);
 	}
 
-	private bool isItemMax(ItemData cell) {
+	private bool isItemMax(ItemData item) {
 		foreach(ItemData data in Global.userData.bag) {
-			if(data.itemID == cell.itemID && data.count >= data.max) {
+			if(data.itemID == item.itemID && data.count >= data.max) {
 				return true;
 			}
 		}
@@ -252,8 +252,8 @@ public class MallPanel : MonoBehaviour {
 			return;
 		}
 		if(Global.userData.bag.Count > 0) {
-			foreach(ItemData cell in Global.userData.bag) {
-				if(cell.itemID == selCell.itemID && cell.count >= cell.max) {
+			foreach(ItemData item in Global.userData.bag) {
+				if(item.itemID == selCell.itemID && item.count >= item.max) {
 					ConfirmPanel.instance.show("你已经购买过这件宝贝了，不要再浪费金币了！");
 					return;
 				}

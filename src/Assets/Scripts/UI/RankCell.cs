@@ -64,7 +64,7 @@ public class RankCell : MonoBehaviour
 		_star2.text			= rank.star2.ToString();
 		_star1.text			= rank.star1.ToString();
 		if(rank.gradeNo > 0) {
-			Global.setClass(_grade, (int)rank.gradeNo, (int)rank.classNo);
+			Global.setClass(_grade, rank.gradeNo, rank.classNo);
 		}
 		else {
 			Global.setClass(_grade, Global.userData.gradeNo, Global.userData.classNo);

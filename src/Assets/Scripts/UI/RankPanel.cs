@@ -66,8 +66,8 @@ public class RankPanel : MonoBehaviour {
 			}
 			else {
 				for(int i = 0; i < BooksPanel.instance.library.Count; i++) {
-					BookMsg.BookInfo cell = BooksPanel.instance.library[i];
-					bookList[(int)cell.bookID] = cell.bookName;
+					BookMsg.BookInfo book = BooksPanel.instance.library[i];
+					bookList[(int)book.bookID] = book.bookName;
 				}
 				if(bookid == 0) {
 					refreshBookCell();
@@ -122,7 +122,7 @@ public class RankPanel : MonoBehaviour {
 		BookMsg.ReqRankGrade req = new BookMsg.ReqRankGrade();
 		req.userID		= (uint)Global.userData.userID;
 		req.schoolID	= (uint)Global.userData.schoolID;
-		req.gradeNo		= (uint)Global.userData.gradeNo;
+		req.gradeNo		= Global.userData.gradeNo;
 		req.page		= (ushort)page;
 		req.numPerPage	= (byte)numperpage;
 		NetManager.instance.sendMessage(req, SEVER_TYPE.GAME_SERVER);

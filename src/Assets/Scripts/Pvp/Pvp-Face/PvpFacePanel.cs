@@ -103,7 +103,7 @@ public class PvpFacePanel : MonoBehaviour
             };
         }
         UIEventListener.Get(btnJoinConfirm.gameObject).onClick = reqJoinRoom;
-        UIEventListener.Get(btnJoinBackspace.gameObject).onClick = delegate (GameObject go)
+        UIEventListener.Get(btnJoinBackspace).onClick = delegate (GameObject go)
         {
             clkJoinKeyboard(-1);
         };
@@ -115,7 +115,7 @@ public class PvpFacePanel : MonoBehaviour
             };
         }
         UIEventListener.Get(btnWatchConfirm.gameObject).onClick = reqWatchRoom;
-        UIEventListener.Get(btnWatchBackspace.gameObject).onClick = delegate (GameObject go)
+        UIEventListener.Get(btnWatchBackspace).onClick = delegate (GameObject go)
         {
             clkWatchKeyboard(-1);
         };

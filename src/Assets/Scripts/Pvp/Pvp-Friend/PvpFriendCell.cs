@@ -39,13 +39,13 @@ public class PvpFriendCell : MonoBehaviour
     {
         data = info;
         Global.setHead(spriteHead, info.clothID, info.sex);
-        Global.setClass(labelClass, (int)info.gradeNo, (int)info.classNo);
+        Global.setClass(labelClass, info.gradeNo, info.classNo);
         labelName.text = info.name;
         Global.setTitle(labelTitle, (int)info.pvpScore);
-        btnDetail.gameObject.SetActive(type == 1);
-        btnAdd.gameObject.SetActive(type == 2);
-        btnAgree.gameObject.SetActive(type == 3);
-        btnRefuse.gameObject.SetActive(type == 3);
+        btnDetail.SetActive(type == 1);
+        btnAdd.SetActive(type == 2);
+        btnAgree.SetActive(type == 3);
+        btnRefuse.SetActive(type == 3);
     }
 
     void OnClick()

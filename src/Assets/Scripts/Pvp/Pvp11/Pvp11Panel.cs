@@ -129,9 +129,9 @@ public class Pvp11Panel : MonoBehaviour
 
 	PlayerUI getPlayerUI(uint uid)
 	{
-		foreach (var i in playerUI)
-			if (i.playerID == uid)
-				return i;
+		foreach (var ui in playerUI)
+			if (ui.playerID == uid)
+				return ui;
 		return null;
 	}
 
@@ -176,17 +176,17 @@ public class Pvp11Panel : MonoBehaviour
 		Global.roomData.reset();
 		Global.roomData.roomID = info.roomID;
 		Global.roomData.bookID = info.bookID;
-		foreach (var i in info.listMember)
+		foreach (var member in info.listMember)
 		{
-			Global.roomData.member[i.userID] = i;
-			if (i.userID == Global.userData.userID)
-				Global.roomData.memberType = (BookMsg.RoomMemberType)i.memberType;
-			if (i.memberType == 0)
-				Global.roomData.roomOwner = i.userID;
-			else if (i.memberType == 1)
-				Global.roomData.participant = i.userID;
-			else if (i.memberType == 2)
-				Global.roomData.watcher.Add(i.userID);
+			Global.roomData.member[member.userID] = member;
+			if (member.userID == Global.userData.userID)
+				Global.roomData.memberType = (BookMsg.RoomMemberType)member.memberType;
+			if (member.memberType == 0)
+				Global.roomData.roomOwner = member.userID;
+			else if (member.memberType == 1)
+				Global.roomData.participant = member.userID;
+			else if (member.memberType == 2)
+				Global.roomData.watcher.Add(member.userID);
 		}
 		Global.roomData.state = RoomData.RoomState.Matching;
 
@@ -202,12 +202,12 @@ public class Pvp11Panel : MonoBehaviour
 		var player = Global.roomData.member[playerLeft];
 		var ui = getPlayerUI(playerLeft);
 		Global.setHead(ui.spriteHead, player.clothID, player.sex);
-		Global.setClass(ui.labelTitle, (int)player.gradeNo, (int)player.classNo);
+		Global.setClass(ui.labelTitle, player.gradeNo, player.classNo);
 		ui.labelName.text = player.name;
 		player = Global.roomData.member[playerRight];
 		ui = getPlayerUI(playerRight);
 		Global.setHead(ui.spriteHead, player.clothID, player.sex);
-		Global.setClass(ui.labelTitle, (int)player.gradeNo, (int)player.classNo);
+		Global.setClass(ui.labelTitle, player.gradeNo, player.classNo);
 		ui.labelName.text = player.name;
 		CharacterManager.instance.showPvp11(name, Global.roomData.member[playerLeft].sex, (int)Global.roomData.member[playerLeft].clothID, (int)Global.roomData.member[playerLeft].petID, 
 		                                    Global.roomData.member[playerRight].sex, (int)Global.roomData.member[playerRight].clothID, (int)Global.roomData.member[playerRight].petID);

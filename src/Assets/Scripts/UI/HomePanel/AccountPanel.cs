@@ -98,7 +98,7 @@ public class AccountPanel : MonoBehaviour
 		}
 
 		labelNextStar.text = targetStar.ToString();
-		labelNextTitle.text = ( targetStar == 0 ) ? ( string.Empty ) : ( labelNextTitle.text = targetTitle );
+		labelNextTitle.text = ( targetStar == 0 ) ? ( string.Empty ) : ( targetTitle );
 
 		BookMsg.ReqReadBookCount msg = new BookMsg.ReqReadBookCount();
 

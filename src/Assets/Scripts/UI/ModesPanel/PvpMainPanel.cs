@@ -165,7 +165,7 @@ public class PvpMainPanel : MonoBehaviour
 
             CharacterManager.instance.show(name);
 
-            refrshTop();
+            refreshTop();
             reqBrainPoint();
         }
         else
@@ -195,7 +195,7 @@ public class PvpMainPanel : MonoBehaviour
         Global.userData.brainPoint = (int)rec.brainPoint;
         Global.userData.passBooks = new List<uint>(rec.listBooks);
 
-        refrshTop();
+        refreshTop();
         MainPanel.instance.showPanel(false);
         showPanel(true);
         reqPvpRank();
@@ -221,7 +221,7 @@ public class PvpMainPanel : MonoBehaviour
         }
     }
 
-    void refrshTop()
+    void refreshTop()
     {
         Global.setHead(spriteHead);
         Global.setClass(labelClass);
@@ -262,19 +262,19 @@ public class PvpMainPanel : MonoBehaviour
             Object.Destroy(nodeMyRank.transform.GetChild(0).gameObject);
         }
 
-        GameObject go11 = null;
+        GameObject goCell = null;
         PvpRankCell cell = null;
         for (int i = 0; i < rankInfo.listPvpRank.Count; i++)
         {
-            go11 = NGUITools.AddChild(gridRank.gameObject, prefabRank);
-            cell = go11.GetComponent<PvpRankCell>();
+            goCell = NGUITools.AddChild(gridRank.gameObject, prefabRank);
+            cell = goCell.GetComponent<PvpRankCell>();
             cell.setPvpData(rankInfo.listPvpRank[i], i + 1);
         }
 
         if (rankInfo.selfRank.userID != 0)
         {
-            go11 = NGUITools.AddChild(nodeMyRank.gameObject, prefabRank);
-            cell = go11.GetComponent<PvpRankCell>();
+            goCell = NGUITools.AddChild(nodeMyRank, prefabRank);
+            cell = goCell.GetComponent<PvpRankCell>();
             cell.setPvpData(rankInfo.selfRank);
         }
 
@@ -388,7 +388,7 @@ public class PvpMainPanel : MonoBehaviour
         windowPlayerInfo.SetActive(true);
         Global.setHead(playerHead, rec.clothID, rec.sex);
         playerName.text = rec.name;
-        Global.setClass(playerClass, (int)rec.gradeNo, (int)rec.classNo);
+        Global.setClass(playerClass, rec.gradeNo, rec.classNo);
         playerPvpScore.text = rec.pvpScore.ToString();
         playerRank.text = rec.pvpRank.ToString();
     }

@@ -31,7 +31,7 @@ public class PvpRankCell : MonoBehaviour
         pvpWindow.SetActive(true);
         Global.setHead(pvpHead, info.clothID, info.sex);
         pvpName.text = info.name;
-        Global.setClass(pvpClass, (int)info.gradeNo, (int)info.classNo);
+        Global.setClass(pvpClass, info.gradeNo, info.classNo);
         spriteBg.spriteName = (rank == 1) ? "榜单第1" : "榜单第2";
         pvpScore.text = info.pvpScore.ToString();
         pvpTitle.text = (rank == 0) ? "上周冠军" : "贡献得分";

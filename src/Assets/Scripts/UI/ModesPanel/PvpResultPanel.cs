@@ -87,42 +87,42 @@ public class PvpResultPanel : MonoBehaviour
         Pvp11Panel.instance.showPanel(false);
         showPanel(true);
 
-        RoomMemberInfo member;
+        RoomMemberInfo winner;
         if (result.isDraw == 1)
         {
-            member = Global.roomData.member[Global.roomData.roomOwner];
+            winner = Global.roomData.member[Global.roomData.roomOwner];
         }
         else
         {
-            member = Global.roomData.member[result.winnerID];
+            winner = Global.roomData.member[result.winnerID];
         }
 
-        Global.setHead(spriteWinnerHead, member.clothID, member.sex);
-        labelWinnerName.text = member.name;
-        Global.setClass(labelWinnerClass, (int)member.gradeNo, (int)member.classNo);
+        Global.setHead(spriteWinnerHead, winner.clothID, winner.sex);
+        labelWinnerName.text = winner.name;
+        Global.setClass(labelWinnerClass, winner.gradeNo, winner.classNo);
 
 
-        RoomMemberInfo member1;
+        RoomMemberInfo loser;
         if (result.isDraw == 1)
         {
-            member1 = Global.roomData.member[Global.roomData.participant];
+            loser = Global.roomData.member[Global.roomData.participant];
         }
         else
         {
-            member1 = Global.roomData.member[result.loserID];
+            loser = Global.roomData.member[result.loserID];
         }
 
-        Global.setHead(spriteLoserHead, member1.clothID, member1.sex);
-        labelLoserName.text = member1.name;
-        Global.setClass(labelLoserClass, (int)member1.gradeNo, (int)member1.classNo);
+        Global.setHead(spriteLoserHead, loser.clothID, loser.sex);
+        labelLoserName.text = loser.name;
+        Global.setClass(labelLoserClass, loser.gradeNo, loser.classNo);
 
         labelTime.text = Global.getTimeStr(result.time);
 
         if (result.isDraw == 1)
         {
             spriteResult.spriteName = "平局彩带";
-            goWinner.gameObject.SetActive(false);
-            goLoser.gameObject.SetActive(false);
+            goWinner.SetActive(false);
+            goLoser.SetActive(false);
             labelWinGold.gameObject.SetActive(false);
             labelNoGold.gameObject.SetActive(true);
             labelNoGold.text = "此局为平局，没有对应收益！";
@@ -134,8 +134,8 @@ public class PvpResultPanel : MonoBehaviour
             Global.userData.pvpScore = (int)result.winnerPvpScore;
 
             spriteResult.spriteName = "胜利彩带";
-            goWinner.gameObject.SetActive(true);
-            goLoser.gameObject.SetActive(true);
+            goWinner.SetActive(true);
+            goLoser.SetActive(true);
             labelWinGold.gameObject.SetActive(true);
             labelWinGold.text = "0";
             StartCoroutine(increaseScore(result.award));
@@ -148,8 +148,8 @@ public class PvpResultPanel : MonoBehaviour
             Global.userData.pvpScore = (int)result.loserPvpScore;
 
             spriteResult.spriteName = "失败彩带";
-            goWinner.gameObject.SetActive(true);
-            goLoser.gameObject.SetActive(true);
+            goWinner.SetActive(true);
+            goLoser.SetActive(true);
             labelWinGold.gameObject.SetActive(false);
             labelNoGold.gameObject.SetActive(true);
             labelNoGold.text = "不要气馁，请继续加油！";
@@ -158,8 +158,8 @@ public class PvpResultPanel : MonoBehaviour
         else if (Global.roomData.isWatcher())
         {
             spriteResult.spriteName = "胜利彩带";
-            goWinner.gameObject.SetActive(true);
-            goLoser.gameObject.SetActive(true);
+            goWinner.SetActive(true);
+            goLoser.SetActive(true);
             labelWinGold.gameObject.SetActive(true);
             labelWinGold.text = "0";
             StartCoroutine(increaseScore(result.award));
@@ -168,7 +168,7 @@ public class PvpResultPanel : MonoBehaviour
 
         if (Global.roomData.isWatcher())
         {
-            CharacterManager.instance.reset((int)member.sex, (int)member.clothID, (int)member.petID);
+            CharacterManager.instance.reset(winner.sex, (int)winner.clothID, (int)winner.petID);
         }
     }
 

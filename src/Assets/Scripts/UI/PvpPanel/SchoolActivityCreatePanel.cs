@@ -26,7 +26,7 @@ public class SchoolActivityCreatePanel : MonoBehaviour
 
 	private List<BookData> books = new List<BookData>();
 	private PvpBookCell selCell = null;
-	private int partipantNum = 0;
+	private int participantNum = 0;
 	private int deviceNum = 0;
 
 	//初始化
@@ -70,9 +70,9 @@ public class SchoolActivityCreatePanel : MonoBehaviour
 
 		UIEventListener.Get( btnParticipant ).onClick = delegate( GameObject go )
 		{
-			if( int.TryParse( inputParticipant.value, out partipantNum ) )
+			if( int.TryParse( inputParticipant.value, out participantNum ) )
 			{
-				if( partipantNum <= 0 )
+				if( participantNum <= 0 )
 				{
 					ConfirmPanel.instance.show( "参赛人数必须大于0", 1 );
 				}
@@ -90,7 +90,7 @@ public class SchoolActivityCreatePanel : MonoBehaviour
 
 		UIEventListener.Get( btnCancelParticipant ).onClick = delegate( GameObject go )
 		{
-			partipantNum = 0;
+			participantNum = 0;
 			windowParticipant.SetActive( false );
 		};
 
@@ -137,7 +137,7 @@ public class SchoolActivityCreatePanel : MonoBehaviour
 
 			windowParticipant.SetActive( false );
 			windowDevice.SetActive( false );
-			partipantNum = 0;
+			participantNum = 0;
 			deviceNum = 0;
 
 			if( books.Count == 0 )
@@ -291,7 +291,7 @@ public class SchoolActivityCreatePanel : MonoBehaviour
 
 		msg.userID = (uint)Global.userData.userID;
 		msg.bookID = (uint)selCell.bookID;
-		msg.participantNum = (ushort)partipantNum;
+		msg.participantNum = (ushort)participantNum;
 		msg.deviceNum = (ushort)deviceNum;
 
 		NetManager.instance.sendMessage( msg, SEVER_TYPE.GAME_SERVER );
